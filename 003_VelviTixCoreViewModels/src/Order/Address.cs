@@ -1,0 +1,40 @@
+namespace VelviTix.Core.ViewModels.Order
+{
+    /// <summary>
+    /// Latitude and Longitude are int, so fractional coordinates cannot be kept; 0 is
+    /// indistinguishable from "not sent".
+    /// </summary>
+    public class Address
+    {
+        public string AddressId { get; set; }
+        public string AddressLine1 { get; set; }
+        public string AddressLine2 { get; set; }
+        public string AddressName { get; set; }
+        public string City { get; set; }
+        public string ContactName { get; set; }
+        public string ContactPhone { get; set; }
+        public string Country { get; set; }
+        public bool Default { get; set; }
+        public int Latitude { get; set; }
+        public int Longitude { get; set; }
+        public string Neighbourhood { get; set; }
+        public string Notes { get; set; }
+        public string Number { get; set; }
+        public string State { get; set; }
+        public string ZipCode { get; set; }
+    }
+
+    /// <summary>
+    /// Billing is created up front so callers can set its fields without a null check; a payload
+    /// that sends null replaces it.
+    /// </summary>
+    public class Addresses
+    {
+        public Address Billing { get; set;}
+
+        public Addresses()
+        {
+            this.Billing = new Address();
+        }
+    }
+}
