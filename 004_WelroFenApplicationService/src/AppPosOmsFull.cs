@@ -1,8 +1,8 @@
 using WelroFen.ApplicationService.BeltaroMobComponentsUtil;
 using WelroFen.ApplicationService.UtilApp;
-using WelroFen.Core.ViewModels.DAV;
-using WelroFen.Core.ViewModels.Exceptions;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.Exceptions;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.Repository;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;

@@ -1,6 +1,6 @@
 using WelroFen.Core.Interfaces;
-using WelroFen.Core.ViewModels.DAV;
-using WelroFen.Core.ViewModels.Exceptions;
+using VelviTix.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.Exceptions;
 using WelroFen.Repository;
 using WelroFen.Repository.Utils;
 using System;

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Http;
 using WelroFen.Repository;
-using WelroFen.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.DAV;
 
 namespace WelroFen.ApplicationService
 {

@@ -1,6 +1,6 @@
-using WelroFen.Core.ViewModels.DAV;
-using WelroFen.Core.ViewModels.Exceptions;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.Exceptions;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.Repository;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;

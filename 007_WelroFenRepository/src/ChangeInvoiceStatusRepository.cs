@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Configuration;
-using WelroFen.Core.ViewModels.Exceptions;
+using VelviTix.Core.ViewModels.Exceptions;
 using WelroFen.Repository.Utils;
 
 namespace WelroFen.Repository

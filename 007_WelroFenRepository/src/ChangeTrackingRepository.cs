@@ -13,8 +13,8 @@ using System;
 using System.Data.Entity.Validation;
 using System.Linq;
 using System.Text;
-using WelroFen.Core.ViewModels.DAV;
-using WelroFen.Core.ViewModels.OrderView;
+using VelviTix.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.OrderView;
 
 namespace WelroFen.Repository
 {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using WelroFen.DataAccess;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.Core.Utils.Enums;
-using WelroFen.Core.ViewModels;
+using VelviTix.Core.ViewModels;
 using WelroFen.Repository.Base;
 
 namespace WelroFen.Repository

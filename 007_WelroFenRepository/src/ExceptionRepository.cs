@@ -1,4 +1,4 @@
-using WelroFen.Core.ViewModels.Exceptions;
+using VelviTix.Core.ViewModels.Exceptions;
 using WelroFen.Repository.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
-using WelroFen.Core.ViewModels.Conector;
-using WelroFen.Core.ViewModels.Order;
-using WelroFen.Core.ViewModels.Produtos;
+using VelviTix.Core.ViewModels.Conector;
+using VelviTix.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.Produtos;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using System;

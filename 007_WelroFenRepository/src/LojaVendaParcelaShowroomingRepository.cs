@@ -2,7 +2,7 @@ using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using System;
 using System.Collections.Generic;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.Order;
 
 namespace WelroFen.Repository
 {

@@ -1,8 +1,8 @@
-using WelroFen.Core.ViewModels;
-using WelroFen.Core.ViewModels.LogRequests;
-using WelroFen.Core.ViewModels.Order;
-using WelroFen.Core.ViewModels.ResponseGlobal;
-using WelroFen.Core.ViewModels.ResponseGlobal.Orders;
+using VelviTix.Core.ViewModels;
+using VelviTix.Core.ViewModels.LogRequests;
+using VelviTix.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.ResponseGlobal;
+using VelviTix.Core.ViewModels.ResponseGlobal.Orders;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;

@@ -1,5 +1,5 @@
-using WelroFen.Core.ViewModels;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;
@@ -32,9 +32,9 @@ namespace WelroFen.Repository
             List<string> listString = base.GetStringPartial(jsonFulfilment.PEDIDO, jsonFulfilment.ID_PEDIDO_ORIGEM);
 
 
-            List<WelroFen.Core.ViewModels.Order.Fulfillment> listaFulfillmentAux = new List<WelroFen.Core.ViewModels.Order.Fulfillment>();
+            List<VelviTix.Core.ViewModels.Order.Fulfillment> listaFulfillmentAux = new List<VelviTix.Core.ViewModels.Order.Fulfillment>();
 
-            WelroFen.Core.ViewModels.Order.NewFulFillmentList newFulfillment = new WelroFen.Core.ViewModels.Order.NewFulFillmentList();
+            VelviTix.Core.ViewModels.Order.NewFulFillmentList newFulfillment = new VelviTix.Core.ViewModels.Order.NewFulFillmentList();
 
             //pegar as opções de entegra
             JObject shippingObject = JObject.Parse(jsonFulfilment.OPCAO_ENTREGA);
@@ -49,14 +49,14 @@ namespace WelroFen.Repository
             // Each string is one serialized fulfillment of the originating order.
             foreach (string str in listString)
             {
-                WelroFen.Core.ViewModels.Order.Fulfillment fulfillment = JsonConvert.DeserializeObject<WelroFen.Core.ViewModels.Order.Fulfillment>(str);
+                VelviTix.Core.ViewModels.Order.Fulfillment fulfillment = JsonConvert.DeserializeObject<VelviTix.Core.ViewModels.Order.Fulfillment>(str);
 
                 listaFulfillmentAux.Add(fulfillment);
             }
             newFulfillment.FulfillmentList = listaFulfillmentAux;
 
-            // transforma o campo de entega em ojeto do tipo   WelroFen.Core.ViewModels.Order.NewFulFillmentList
-            WelroFen.Core.ViewModels.Order.NewFulFillmentList newFulfillmentBeforeFulfullment = JsonConvert.DeserializeObject<WelroFen.Core.ViewModels.Order.NewFulFillmentList>(jsonFulfilment.OPCAO_ENTREGA);
+            // transforma o campo de entega em ojeto do tipo   VelviTix.Core.ViewModels.Order.NewFulFillmentList
+            VelviTix.Core.ViewModels.Order.NewFulFillmentList newFulfillmentBeforeFulfullment = JsonConvert.DeserializeObject<VelviTix.Core.ViewModels.Order.NewFulFillmentList>(jsonFulfilment.OPCAO_ENTREGA);
 
             decimal? descontoRateado;
             decimal totalPedidoRateado;
@@ -213,7 +213,7 @@ namespace WelroFen.Repository
                 if (payments.Count > 0)
                 {
                     totalPreUltimaParcela = 0;
-                    foreach (WelroFen.Core.ViewModels.Order.Payment paymentAux in payments)
+                    foreach (VelviTix.Core.ViewModels.Order.Payment paymentAux in payments)
                     {
                         totalPreUltimaParcela = totalPreUltimaParcela + paymentAux.Amount;
                     }
@@ -261,12 +261,12 @@ namespace WelroFen.Repository
         /// </summary>
         /// <param name="produto"></param>
         /// <returns></returns>
-        private List<LojaPedidoProdutoGrade> ListaItensProduto(List<LojaPedidoProdutoGrade> produto, LOJA_PEDIDO_ENTREGA jsonFulfilment, List<PRODUTOS_BARRA> listBarra, WelroFen.Core.ViewModels.Order.NewFulFillmentList newFulfillment = null)
+        private List<LojaPedidoProdutoGrade> ListaItensProduto(List<LojaPedidoProdutoGrade> produto, LOJA_PEDIDO_ENTREGA jsonFulfilment, List<PRODUTOS_BARRA> listBarra, VelviTix.Core.ViewModels.Order.NewFulFillmentList newFulfillment = null)
         {
             List<LojaPedidoProdutoGrade> listValue = new List<LojaPedidoProdutoGrade>();
             Util util = new Util();
-            // transforma o campo de entega em ojeto do tipo   WelroFen.Core.ViewModels.Order.NewFulFillmentList
-            WelroFen.Core.ViewModels.Order.NewFulFillmentList newFulfillmentBeforeFulfullment = JsonConvert.DeserializeObject<WelroFen.Core.ViewModels.Order.NewFulFillmentList>(jsonFulfilment.OPCAO_ENTREGA);
+            // transforma o campo de entega em ojeto do tipo   VelviTix.Core.ViewModels.Order.NewFulFillmentList
+            VelviTix.Core.ViewModels.Order.NewFulFillmentList newFulfillmentBeforeFulfullment = JsonConvert.DeserializeObject<VelviTix.Core.ViewModels.Order.NewFulFillmentList>(jsonFulfilment.OPCAO_ENTREGA);
             string separadorProduto = util.DbGetFxParametroLojaValue("OMS_SHW_SEPARADOR_SKU", util.GetCodigoNomeFilial().COD_FILIAL.Trim());
             string shwConsultaSKUCompleto = util.DbGetFxParametroLojaValue("OMS_CONSULTA_SKU", util.GetCodigoNomeFilial().COD_FILIAL.Trim());
             string shwSKUComposicao = util.DbGetFxParametroLojaValue("OMS_SKU_COMPOSICAO", util.GetCodigoNomeFilial().COD_FILIAL.Trim(), "1");

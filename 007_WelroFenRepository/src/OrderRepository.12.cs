@@ -1,4 +1,4 @@
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using WelroFen.Core;

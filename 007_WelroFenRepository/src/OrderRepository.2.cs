@@ -1,5 +1,5 @@
-using WelroFen.Core.ViewModels.Conector;
-using WelroFen.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.Conector;
+using VelviTix.Core.ViewModels.DAV;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using System;

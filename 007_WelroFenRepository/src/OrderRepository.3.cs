@@ -1,4 +1,4 @@
-using WelroFen.Core.ViewModels.Conector;
+using VelviTix.Core.ViewModels.Conector;
 using WelroFen.DataAccess;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,8 @@
 using WelroFen.Core.InterfaceRepository;
 using WelroFen.Core.Utils;
-using WelroFen.Core.ViewModels;
-using WelroFen.Core.ViewModels.Conector;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels;
+using VelviTix.Core.ViewModels.Conector;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.Repository.Utils;
 using System;
 using System.Collections.Generic;

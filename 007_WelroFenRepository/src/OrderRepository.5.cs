@@ -1,6 +1,6 @@
-using WelroFen.Core.ViewModels;
-using WelroFen.Core.ViewModels.DAV;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels;
+using VelviTix.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using SmartSales.Generic.Core.ViewModel;

@@ -1,4 +1,4 @@
-using WelroFen.Core.ViewModels;
+using VelviTix.Core.ViewModels;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using System;

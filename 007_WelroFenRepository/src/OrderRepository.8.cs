@@ -1,7 +1,7 @@
 using WelroFen.Core;
-using WelroFen.Core.ViewModels.Delivery;
-using WelroFen.Core.ViewModels.NavPromotion;
-using WelroFen.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.Delivery;
+using VelviTix.Core.ViewModels.NavPromotion;
+using VelviTix.Core.ViewModels.Order;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity;
 using WelroFen.DataAccess;
-using WelroFen.Core.ViewModels.Order;
-using WelroFen.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.Order;
+using VelviTix.Core.ViewModels.DAV;
 using System.Data;
 using WelroFen.Repository.Utils;
 

@@ -1,4 +1,4 @@
-using WelroFen.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels.DAV;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

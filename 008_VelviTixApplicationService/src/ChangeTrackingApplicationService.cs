@@ -1,4 +1,4 @@
-using WelroFen.Core.ViewModels.Exceptions;
+using VelviTix.Core.ViewModels.Exceptions;
 using WelroFen.Repository.SmartSales;
 using WelroFen.Repository.SmartSales.Utils;
 using VelviTix.Core.ViewModels.DAV;

@@ -4,7 +4,7 @@ using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
-using WelroFen.Core.ViewModels.Exceptions;
+using VelviTix.Core.ViewModels.Exceptions;
 using WelroFen.Repository.SmartSales.Utils;
 
 namespace WelroFen.Repository.SmartSales

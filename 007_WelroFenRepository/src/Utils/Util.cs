@@ -1,6 +1,6 @@
 using WelroFen.DataAccess;
-using WelroFen.Core.ViewModels;
-using WelroFen.Core.ViewModels.DAV;
+using VelviTix.Core.ViewModels;
+using VelviTix.Core.ViewModels.DAV;
 using WelroFen.DataAccess.Salvar;
 using Microsoft.Win32;
 using Newtonsoft.Json;
