@@ -3,6 +3,8 @@ using WelroFen.ApplicationService.UtilApp;
 using VelviTix.Core.ViewModels.DAV;
 using VelviTix.Core.ViewModels.Exceptions;
 using VelviTix.Core.ViewModels.Order;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
+using FulFillmentList = WelroFen.Core.ViewModels.Order.FulFillmentList;
 using WelroFen.Repository;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;
@@ -463,7 +465,7 @@ namespace WelroFen.ApplicationService
             // The empty string is passed as the repository connection argument as in other calls
             // here.
             OrderRepository orderRepo = new OrderRepository("");
-            Core.ViewModels.Conector.PedidosConector pedidosConector = null;
+            VelviTix.Core.ViewModels.Conector.PedidosConector pedidosConector = null;
             List<PendingDAV> pendingDav = null;
             string linkMidia = string.Empty;
 

@@ -1,4 +1,3 @@
-using WelroFen.Core.Interfaces;
 using VelviTix.Core.ViewModels.DAV;
 using VelviTix.Core.ViewModels.Exceptions;
 using WelroFen.Repository;

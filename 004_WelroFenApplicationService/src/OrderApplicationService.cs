@@ -1,6 +1,8 @@
 using VelviTix.Core.ViewModels.DAV;
 using VelviTix.Core.ViewModels.Exceptions;
 using VelviTix.Core.ViewModels.Order;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
+using FulFillmentList = WelroFen.Core.ViewModels.Order.FulFillmentList;
 using WelroFen.Repository;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;
@@ -16,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace WelroFen.ApplicationService
 {
-    public class OrderApplicationService
+    public partial class OrderApplicationService
     {
         // Define de qual ambiente o downoload esta configurado
         public bool TypeSolution { get; set; }
@@ -587,7 +589,7 @@ namespace WelroFen.ApplicationService
         /// </summary>
         /// <param name="fulFilmentList"></param>
         /// <returns></returns>
-        public string CreateDAV(Core.ViewModels.Conector.PedidosConector fulFilmentList)
+        public string CreateDAV(VelviTix.Core.ViewModels.Conector.PedidosConector fulFilmentList)
         {
             OrderRepository pedidoRepository = null;
             int quantidadeProcessa = 0;

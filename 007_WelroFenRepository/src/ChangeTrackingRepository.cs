@@ -1,11 +1,4 @@
 using WelroFen.DataAccess;
-using WelroFen.Repository.Repositories.Changes.Dtos;
-using WelroFen.Repository.Repositories.Customer.Base.Dtos;
-using WelroFen.Repository.Repositories.Messages.Base.Dtos;
-using WelroFen.Repository.Repositories.Orders;
-using WelroFen.Repository.Repositories.TradePolicy.Base.Dtos;
-using WelroFen.Repository.Repositories.Tusers.Base.Dtos;
-using WelroFen.Repository.Repositories.Vendors.Base.Dtos;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -14,7 +7,6 @@ using System.Data.Entity.Validation;
 using System.Linq;
 using System.Text;
 using VelviTix.Core.ViewModels.DAV;
-using VelviTix.Core.ViewModels.OrderView;
 
 namespace WelroFen.Repository
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using WelroFen.DataAccess;
 using VelviTix.Core.ViewModels.Order;
-using WelroFen.Core.Utils.Enums;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
 using VelviTix.Core.ViewModels;
 using WelroFen.Repository.Base;
 

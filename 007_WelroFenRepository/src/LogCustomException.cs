@@ -21,8 +21,8 @@ namespace WelroFen.Repository
         /// origem, url and message are trimmed, so none of them may be null; a null lands in the
         /// catch and goes to the event log with log still null.
         /// </summary>
-        public LogCustomException(int codigodeerro, string origem, int pedido, Utils.Envio envio, Utils.TipoEnvio tipoEnvio, Utils.TipoServico tipoServico, string jsonEnvio, string url, string exception, string message, string orderId = "",
-            string fulFillment = "")
+        public LogCustomException(int codigodeerro, string origem, int pedido, Utils.Envio envio, Utils.TipoEnvio tipoEnvio, Utils.TipoServico tipoServico, string jsonEnvio, string url, string exception, string message, string applicationInteractionNumber = "",
+            string applicationName = "")
         {
             // The file version is part of the duplicate key below, so the same error from a new
             // build creates a new row instead of updating the old one.
@@ -92,7 +92,7 @@ namespace WelroFen.Repository
         /// Writes to the Windows event log and swallows every error of its own, so logging can
         /// never throw.
         /// </summary>
-        public void LogEventViewer(string origem, Exception exPrevious, LOG_PEDIDO_OMS log)
+        public void LogEventViewer(string origem, Exception exPrevious, LOG_PEDIDO_OMS log = null)
         {
             EventLog eventLog = null;
             string message = string.Empty;

@@ -1,5 +1,7 @@
 using VelviTix.Core.ViewModels.Conector;
 using VelviTix.Core.ViewModels.Order;
+using Item = WelroFen.Core.ViewModels.Order.Item;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
 using VelviTix.Core.ViewModels.Produtos;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;

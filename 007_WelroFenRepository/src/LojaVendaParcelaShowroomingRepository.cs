@@ -3,6 +3,7 @@ using WelroFen.Repository.Utils;
 using System;
 using System.Collections.Generic;
 using VelviTix.Core.ViewModels.Order;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
 
 namespace WelroFen.Repository
 {

@@ -1,8 +1,8 @@
 using VelviTix.Core.ViewModels;
-using VelviTix.Core.ViewModels.LogRequests;
 using VelviTix.Core.ViewModels.Order;
-using VelviTix.Core.ViewModels.ResponseGlobal;
-using VelviTix.Core.ViewModels.ResponseGlobal.Orders;
+using Order = WelroFen.Core.ViewModels.Order.Order;
+using Item = WelroFen.Core.ViewModels.Order.Item;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;

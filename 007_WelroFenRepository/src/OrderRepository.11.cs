@@ -1,5 +1,6 @@
 using VelviTix.Core.ViewModels;
 using VelviTix.Core.ViewModels.Order;
+using Item = WelroFen.Core.ViewModels.Order.Item;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
 using Newtonsoft.Json;
@@ -22,7 +23,7 @@ namespace WelroFen.Repository
             List<LOJA_PEDIDO_PRODUTO> produto,
             decimal descontoReal, List<LOJA_VENDA_PARCELAS> listLojaVendaParcelas,
             ref decimal somadescontorateio,
-            List<Core.ViewModels.Order.Payment> payments,
+            List<VelviTix.Core.ViewModels.Order.Payment> payments,
             List<PRODUTOS_BARRA> listBarra)
         {
 
@@ -32,7 +33,7 @@ namespace WelroFen.Repository
             List<string> listString = base.GetStringPartial(jsonFulfilment.PEDIDO, jsonFulfilment.ID_PEDIDO_ORIGEM);
 
 
-            List<VelviTix.Core.ViewModels.Order.Fulfillment> listaFulfillmentAux = new List<VelviTix.Core.ViewModels.Order.Fulfillment>();
+            List<WelroFen.Core.ViewModels.Order.Fulfillment> listaFulfillmentAux = new List<WelroFen.Core.ViewModels.Order.Fulfillment>();
 
             VelviTix.Core.ViewModels.Order.NewFulFillmentList newFulfillment = new VelviTix.Core.ViewModels.Order.NewFulFillmentList();
 
@@ -49,7 +50,7 @@ namespace WelroFen.Repository
             // Each string is one serialized fulfillment of the originating order.
             foreach (string str in listString)
             {
-                VelviTix.Core.ViewModels.Order.Fulfillment fulfillment = JsonConvert.DeserializeObject<VelviTix.Core.ViewModels.Order.Fulfillment>(str);
+                WelroFen.Core.ViewModels.Order.Fulfillment fulfillment = JsonConvert.DeserializeObject<WelroFen.Core.ViewModels.Order.Fulfillment>(str);
 
                 listaFulfillmentAux.Add(fulfillment);
             }

@@ -1,7 +1,6 @@
 using VelviTix.Core.ViewModels.Order;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
-using WelroFen.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -9,7 +8,6 @@ using System.Data.SqlClient;
 using static WelroFen.Repository.Utils.Util;
 using System.Linq;
 using System.Data.Entity;
-using VelviTix.Core.Util;
 using System.Data.Entity.Infrastructure;
 using Newtonsoft.Json.Linq;
 

@@ -1,5 +1,3 @@
-using WelroFen.Core.InterfaceRepository;
-using WelroFen.Core.Utils;
 using VelviTix.Core.ViewModels;
 using VelviTix.Core.ViewModels.Conector;
 using VelviTix.Core.ViewModels.Order;

@@ -1,9 +1,9 @@
 using VelviTix.Core.ViewModels;
 using VelviTix.Core.ViewModels.DAV;
 using VelviTix.Core.ViewModels.Order;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
-using SmartSales.Generic.Core.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,3 @@
-using WelroFen.Core;
-using VelviTix.Core.ViewModels.Delivery;
-using VelviTix.Core.ViewModels.NavPromotion;
 using VelviTix.Core.ViewModels.Order;
 using WelroFen.DataAccess;
 using WelroFen.Repository.Utils;
@@ -17,13 +14,13 @@ using System.Text;
 
 namespace WelroFen.Repository
 {
-    public partial class OrderRepository
+    public partial class OrderRepositoryPartial
     {
         /// <summary>
         /// Returns the delivery fee recorded for one fulfilment of an order, matching the order
         /// number, origin order id and fulfilment id.
         /// </summary>
-        public decimal GetFreteEntrega(int numeroPedido, string pedidoOrigem, Core.ViewModels.Order.Fulfillment fulFillment)
+        public decimal GetFreteEntrega(int numeroPedido, string pedidoOrigem, WelroFen.Core.ViewModels.Order.Fulfillment fulFillment)
         {
             // Stays 0 when no row matches the given fulfilment, so a zero fee and a missing record
             // cannot be told apart by the caller.

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Data.Entity;
 using WelroFen.DataAccess;
 using VelviTix.Core.ViewModels.Order;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
 using VelviTix.Core.ViewModels.DAV;
 using System.Data;
 using WelroFen.Repository.Utils;

@@ -37,8 +37,8 @@ namespace VelviTix.Core.ViewModels.DAV
         public decimal VALOR_CANCELADO { get; set; }
         public int LX_PEDIDO_ORIGEM { get; set; }
         public int SITUACAO_OMS { get; set; }
-        public decimal FRETE { get; set; }
-        public decimal OUTRAS_DESPESAS_ITENS { get; set; }
+        public decimal? FRETE { get; set; }
+        public decimal? OUTRAS_DESPESAS_ITENS { get; set; }
         public List<DAVPayments> Payments { get; set; }
         public VelviTix.Core.ViewModels.Order.Customer Customer { get; set; }
         public VelviTix.Core.ViewModels.Order.Addresses Addresses { get; set; }
@@ -49,12 +49,24 @@ namespace VelviTix.Core.ViewModels.DAV
         public Invoice Invoice { get; set; }
         public NFE NFE { get; set; }
         public string Ticket { get; set; }
+        public Invoice InvoiceDFEVenda { get; set; }
+        public Invoice InvoiceCFVenda { get; set; }
+        public Invoice InvoiceNFEDoacao { get; set; }
+        public NFE DFEVenda { get; set; }
+        public NFE CFVenda { get; set; }
+        public NFE NFEDoacao { get; set; }
 
         public DAV()
         {
             Payments = new List<DAVPayments>();
             this.Invoice = new Invoice();
             this.NFE = new NFE();
+            this.InvoiceDFEVenda = new Invoice();
+            this.InvoiceCFVenda = new Invoice();
+            this.InvoiceNFEDoacao = new Invoice();
+            this.DFEVenda = new NFE();
+            this.CFVenda = new NFE();
+            this.NFEDoacao = new NFE();
 
 
         }
@@ -106,6 +118,7 @@ namespace VelviTix.Core.ViewModels.DAV
         /// Nullable, so an invoice not yet issued has neither number nor issue date.
         /// </summary>
         public DateTime? IssueaAt { get; set; }
+        public string Type { get; set; }
     }
 
     public class NFE

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace VelviTix.Core.ViewModels.Order
 {
     /// <summary>
@@ -22,6 +24,21 @@ namespace VelviTix.Core.ViewModels.Order
         public string Number { get; set; }
         public string State { get; set; }
         public string ZipCode { get; set; }
+        public string Address1 { get; set; }
+        public string Address2 { get; set; }
+        public string Description { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string Status { get; set; }
+        public string Zip { get; set; }
+        public ExtensionAttributesAddress ExtensionAttributes { get; set; }
+        public List<Telephone> telephones { get; set; }
+
+        public Address()
+        {
+            this.ExtensionAttributes = new ExtensionAttributesAddress();
+            this.telephones = new List<Telephone>();
+        }
     }
 
     /// <summary>

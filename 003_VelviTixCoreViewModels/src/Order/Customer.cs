@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 
 namespace VelviTix.Core.ViewModels.Order
 {
@@ -22,6 +23,13 @@ namespace VelviTix.Core.ViewModels.Order
         public string Notes { get; set; }
         public string Type { get; set; }
         public DateTime UpdatedAt { get; set; }
+        public string Id { get; set; }
+        public DateTime Birthdate { get; set; }
+        public DateTime RegisteredAt { get; set; }
+        public Addresses Addresses { get; set; }
+        public List<Telephone> Telephones { get; set; }
+        public List<Document> Documents { get; set; }
+        public ExtensionAttributesCustumer ExtensionAttributes { get; set; }
 
         /// <summary>
         /// DocumentNumber is pre-created so cpf and rg can be read or set without a null check.
@@ -29,6 +37,9 @@ namespace VelviTix.Core.ViewModels.Order
         public Customer()
         {
             this.DocumentNumber = new DocumentNumber();
+            this.Addresses = new Addresses();
+            this.Telephones = new List<Telephone>();
+            this.Documents = new List<Document>();
         }
     }
 
@@ -41,4 +52,17 @@ namespace VelviTix.Core.ViewModels.Order
         public string cpf { get; set; }
         public string rg { get; set; }
     } 
+
+    public class Telephone
+    {
+        public string Number { get; set; }
+        public string Type { get; set; }
+        public string CountryCode { get; set; }
+    }
+
+    public class Document
+    {
+        public string Type { get; set; }
+        public string Number { get; set; }
+    }
 }

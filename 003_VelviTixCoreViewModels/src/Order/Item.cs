@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using System.Collections.Generic;
 
 namespace VelviTix.Core.ViewModels.Order
 {
@@ -17,10 +18,25 @@ namespace VelviTix.Core.ViewModels.Order
         public decimal Price { get; set; }
         public Sku Sku { get; set; }
         public decimal SubTotal { get; set; }
+        public decimal BasePrice { get; set; }
+        public string Brand { get; set; }
+        public string Color { get; set; }
+        public string Size { get; set; }
+        public List<string> Categories { get; set; }
+        public string Gtin { get; set; }
+        public string Image { get; set; }
+        public string Url { get; set; }
+        public decimal Weight { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public int Length { get; set; }
+        public ExtensionAttributesItem ExtensionAttributes { get; set; }
 
         public Item()
         {
             this.Sku = new Sku();
+            this.Categories = new List<string>();
+            this.ExtensionAttributes = new ExtensionAttributesItem();
         }
     }
 

@@ -32,6 +32,17 @@ namespace VelviTix.Core.ViewModels.Order
         /// The only int identifier on the order; all other ids are strings.
         /// </summary>
         public int Id_maker { get; set; }
+        public string Id { get; set; }
+        public string ChannelId { get; set; }
+        public string ClientId { get; set; }
+        public ExtensionAttributesOrder ExtensionAttributes { get; set; }
+        public string IdReserve { get; set; }
+        public string Method { get; set; }
+        public string Time { get; set; }
+        public string Type { get; set; }
+        public string Price { get; set; }
+        public List<Fulfillment> fulfillmentList { get; set; }
+        public Totals totals { get; set; }
 
         public Order()
         {
@@ -42,6 +53,7 @@ namespace VelviTix.Core.ViewModels.Order
             this.Items = new List<Item>();
             this.Customer = new Customer();
             this.SalesAgent = new SalesAgent();
+            this.fulfillmentList = new List<Fulfillment>();
         }
     }
 
@@ -52,6 +64,27 @@ namespace VelviTix.Core.ViewModels.Order
         public Details Details { get; set; }
         public string PaymentId { get; set; }
         public string Status { get; set; }
+        public decimal Amount { get; set; }
+        public DateTime? BoletoExpiresAt { get; set; }
+        public string TransactionNumber { get; set; }
+        public string FraudCheckStatus { get; set; }
+        public string Brand { get; set; }
+        public bool IsCaptured { get; set; }
+        public string Installments { get; set; }
+        public int PaymentNumber { get; set; }
+        public string Type { get; set; }
+        public string Method { get; set; }
+        public string paymentOperatorNumber { get; set; }
+        public string Code { get; set; }
+        public DateTime? BillingDate { get; set; }
+        public DateTime? CaptureDate { get; set; }
+        public string TransactionId { get; set; }
+        public decimal Tariff { get; set; }
+        public string Acquirer { get; set; }
+        public string Bank { get; set; }
+        public decimal? ValorPagoPDV { get; set; }
+        public decimal? ValorTotalPagoPDV { get; set; }
+        public ExtensionAttributesPayment extensionAttributes { get; set; }
 
         public Payment()
         {
@@ -197,6 +230,8 @@ namespace VelviTix.Core.ViewModels.Order
         public int Discount { get; set; }
         public string Method { get; set; }
         public string Type { get; set; }
+        public string CarrierName { get; set; }
+        public string CarrierId { get; set; }
 
         public Shipment()
         {

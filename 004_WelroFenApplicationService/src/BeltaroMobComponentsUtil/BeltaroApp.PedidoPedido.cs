@@ -4,7 +4,6 @@ using System.Timers;
 using System.Configuration;
 using WelroFen.Repository.Utils;
 using WelroFen.Repository;
-using static WelroFen.Repository.Utils.Log;
 
 namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 {

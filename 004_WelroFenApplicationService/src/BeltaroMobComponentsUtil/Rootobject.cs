@@ -4,7 +4,6 @@ using WelroFen.DataAccess;
 using log4net;
 using static System.Net.Mime.MediaTypeNames;
 using System.Net.Http.Headers;
-using WelroFen.Core.Model.Vendas;
 using Newtonsoft.Json;
 
 namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil

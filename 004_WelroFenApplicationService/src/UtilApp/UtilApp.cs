@@ -1,6 +1,6 @@
 using System;
 using System.Configuration;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;

@@ -198,7 +198,7 @@ namespace WelroFen.Manager.Utils
                 var connectionStrings = configuration.ConnectionStrings;
                 var connectionSection = configuration.ConnectionStrings;
                 // Entries are removed from and added back to the same collection inside this loop.
-                foreach (System.Configuration.ConnectionStringSettings cs in configuration.ConnectionStrings.ConnectionStrings)
+                foreach (System.Configuration.ConnectionStringSettings cs in configuration.ConnectionStrings.ConnectionStrings.Cast<System.Configuration.ConnectionStringSettings>().ToList())
                 {
                     var cString = cs.ToString();
                     if (cs.Name != "LocalSqlServer")
@@ -581,7 +581,6 @@ namespace WelroFen.Manager.Utils
         /// </summary>
         public void GetParameters()
         {
-            var utilRepository = new WelroFen.Repository.Utils.Util();
 
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             System.Configuration.AppSettingsSection config = null;
@@ -616,14 +615,12 @@ namespace WelroFen.Manager.Utils
                 // _Branch is rebuilt in the "code - name" form that the branch list shows.
                 this._Branch = config.Settings["CodigoFilial"].Value.Trim() == "" ? "" : string.Format("{0} - {1}", config.Settings["CodigoFilial"].Value, config.Settings["NomeFilial"].Value);
                 
-                // Service name and account from the caller take precedence over the file; these
-                // reads use capitalised keys, unlike the lowercase ones SetParametersSettings
-                // writes.
+                // Service name and account from the caller take precedence over the file.
                 if (string.IsNullOrEmpty(this._ServiceName))
-                    this._ServiceName = config.Settings["ServiceName"].Value;
+                    this._ServiceName = config.Settings["serviceName"].Value;
 
                 if (string.IsNullOrEmpty(this._ServiceAccount))
-                    this._ServiceAccount = config.Settings["ServiceAccount"].Value;
+                    this._ServiceAccount = config.Settings["serviceAccount"].Value;
 
                 this._CodigoFilial = config.Settings["CodigoFilial"].Value.Trim();
 

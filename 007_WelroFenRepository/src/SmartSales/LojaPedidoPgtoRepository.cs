@@ -2,7 +2,6 @@ using WelroFen.DataAccess;
 using WelroFen.Repository.SmartSales.Utils;
 using System;
 using System.Collections.Generic;
-using static WelroFen.Repository.SmartSales.Utils.LogCustomException;
 using VelviTix.Core.ViewModels.Order;
 
 namespace WelroFen.Repository.SmartSales

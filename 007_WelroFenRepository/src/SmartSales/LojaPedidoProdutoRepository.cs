@@ -5,7 +5,6 @@ using VelviTix.Core.ViewModels.Produtos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static WelroFen.Repository.SmartSales.Utils.LogCustomException;
 
 namespace WelroFen.Repository.SmartSales
 {

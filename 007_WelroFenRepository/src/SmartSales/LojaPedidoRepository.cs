@@ -6,7 +6,6 @@ using System.Linq;
 using WelroFen.DataAccess;
 using WelroFen.Repository.SmartSales.Utils;
 using VelviTix.Core.ViewModels.DAV;
-using POS.Service;
 
 namespace WelroFen.Repository.SmartSales
 {

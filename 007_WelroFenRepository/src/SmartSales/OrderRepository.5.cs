@@ -1,4 +1,3 @@
-using WelroFen.Core.InputModel.SmartSales;
 using WelroFen.DataAccess;
 using System;
 using System.Data.Entity;

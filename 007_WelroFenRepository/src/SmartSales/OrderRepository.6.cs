@@ -1,9 +1,5 @@
-using BeltaroModuloRequisicaoExterna;
-using WelroFen.Core.Models;
 using WelroFen.DataAccess;
-using WelroFen.Repository.SmartSales.Interfaces;
 using WelroFen.Repository.SmartSales.Utils;
-using VelviTix.Core.ViewModels.BeltaroLoja;
 using VelviTix.Core.ViewModels.Order;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -9,7 +9,20 @@ namespace WelroFen.Repository.Utils
         Download,
         Upload,
         Indefinido,
-        FatAuto
+        FatAuto,
+        BD,
+        Enviado,
+        Nenhum,
+        OMS,
+        OMSPedidoOMS,
+        POS,
+        SIM,
+        Servidor_PDV,
+        WS,
+        nNC,
+        LOJA_SERVIDOR,
+        RETORNO,
+        SERVIDOR_LOJA
     }
 
     public enum TipoEnvio
@@ -17,7 +30,18 @@ namespace WelroFen.Repository.Utils
         PUT,
         POST,
         GET,
-        DADOS
+        DADOS,
+        API,
+        ConfirmaEnvio,
+        DownloadPedidos,
+        ERRO,
+        Envio_Cadastro,
+        Envio_Estoque,
+        Envio_movto,
+        FaturamentoAutomatico,
+        OMS_ENVIO,
+        OMS_RETORNO,
+        LOJA_SERVIDOR
     }
 
     public enum TipoServico
@@ -38,6 +62,28 @@ namespace WelroFen.Repository.Utils
         LOG,
         EXCEPTION,
         TREATMENT,
-        ESTOQUE
+        ESTOQUE,
+        ATUALIZACAO_STATUS,
+        BeltaroMicrovixSync,
+        CHANGE_TRACKING,
+        CancelarDAV,
+        ChangePayment,
+        CreateDAV,
+        FINALIZAR_VENDA,
+        FaturarCompleto,
+        FaturarSipFrom,
+        NFe,
+        Nenhum,
+        OMS,
+        OMS_FUNCAO_POST,
+        OMS_FUNCAO_PUT,
+        OMS_FUNCAO_TREATMENT,
+        PEDIDOS_PENDENTES,
+        PreparaVenda,
+        ShipFrom,
+        Treatment,
+        DOWNLOAD,
+        DOWNLOAD_TESTE,
+        UPLOAD
     }
 }

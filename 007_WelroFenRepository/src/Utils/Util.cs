@@ -1,7 +1,6 @@
 using WelroFen.DataAccess;
 using VelviTix.Core.ViewModels;
 using VelviTix.Core.ViewModels.DAV;
-using WelroFen.DataAccess.Salvar;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -342,9 +341,9 @@ namespace WelroFen.Repository.Utils
                     {
                         CODIGO_CLIENTE = it.CODIGO_CLIENTE
                         ,
-                        DATA_PEDIDO = it.DATA_PEDIDO
+                        DATA_PEDIDO = it.DATA
                         ,
-                        DESCONTO_PEDIDO = it.DESCONTO_PEDIDO
+                        DESCONTO_PEDIDO = it.DESCONTO
                         ,
                         ENTREGUE = it.ENTREGUE
 

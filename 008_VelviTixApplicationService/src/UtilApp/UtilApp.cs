@@ -18,7 +18,7 @@ using WelroFen.Repository;
 using WelroFen.Repository.Utils;
 using System.Data.OleDb;
 using WelroFen.DataAccess;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 
 namespace VelviTix.ApplicationService.UtilApp
 {
@@ -97,7 +97,7 @@ namespace VelviTix.ApplicationService.UtilApp
                         // and the file is still archived and deleted, so it will not be retried on
                         // the next run.
                         success = false;
-                        new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex);
+                        new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex, null);
 
                         StringBuilder sbLog = new StringBuilder();
                         sbLog.AppendLine("Ocorreu um erro durante a execução do Script SQL");
@@ -190,7 +190,7 @@ namespace VelviTix.ApplicationService.UtilApp
             catch (Exception ex)
             {
                 success = false;
-                new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex);
+                new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex, null);
                 // Rethrowing with "throw ex" resets the stack trace to this method.
                 throw ex;
             }

@@ -8,7 +8,10 @@ namespace WelroFen.Repository.SmartSales.Utils
     {
         Download,
         Upload,
-        Indefinido
+        Indefinido,
+        OutgoingRequest,
+        IncomingRequest,
+        Exception_
     }
 
     public enum TipoEnvio
@@ -16,7 +19,10 @@ namespace WelroFen.Repository.SmartSales.Utils
         PUT,
         POST,
         GET,
-        DADOS
+        DADOS,
+        Erro,
+        Aviso,
+        OutboundCall
     }
 
     public enum TipoServico
@@ -36,6 +42,9 @@ namespace WelroFen.Repository.SmartSales.Utils
         SHOWROOMER,
         LOG,
         EXCEPTION,
-        TREATMENT
+        TREATMENT,
+        IncomingRequest,
+        HangFire,
+        Aviso
     }
 }

@@ -1,6 +1,4 @@
-using BeltaroModuloRequisicaoExterna2020.Logs;
 using WelroFen.DataAccess;
-using WelroFen.Repository.SmartSales.Dtos;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,6 @@
+namespace WelroFen.Repository
+{
+    public interface IRepository<TEntity>
+    {
+    }
+}

@@ -1,0 +1,59 @@
+using VelviTix.Core.ViewModels.Conector;
+using VelviTix.Core.ViewModels.Order;
+using Fulfillment = WelroFen.Core.ViewModels.Order.Fulfillment;
+using WelroFen.DataAccess;
+using WelroFen.Repository.Utils;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace WelroFen.Repository
+{
+    public class LojaPedidoPgtoRepository
+    {
+        public List<LOJA_PEDIDO_PGTO> CreateLojaPedidoPgto(Fulfillment fulfillment, decimal valorTotal)
+        {
+            string codigoFilial = new Util().GetCodigoNomeFilial().COD_FILIAL;
+            decimal valorPagamentos = fulfillment.Order.Payments.Sum(x => x.Amount);
+
+            return fulfillment.Order.Payments.Select(payment => new LOJA_PEDIDO_PGTO
+            {
+                CODIGO_FILIAL_ORIGEM = codigoFilial,
+                PARCELA = payment.PaymentNumber.ToString(),
+                TIPO_PGTO = payment.extensionAttributes.MethodType,
+                VALOR = Math.Round(payment.Amount * valorTotal / valorPagamentos, 2),
+                VENCIMENTO = payment.extensionAttributes.TransactionDate ?? DateTime.Now,
+                NUMERO_TITULO = payment.extensionAttributes.AuthorizationCode,
+                BANCO = payment.extensionAttributes.BankCode,
+                AGENCIA = payment.extensionAttributes.BankBranch,
+                CONTA_CORRENTE = payment.extensionAttributes.BankAccount,
+                MOEDA = "R$",
+                CODIGO_ADMINISTRADORA = payment.extensionAttributes.AdministratorCode,
+                NUMERO_APROVACAO_CARTAO = payment.TransactionNumber,
+                PARCELAS_CARTAO = int.TryParse(payment.Installments, out int parcelas) ? parcelas : 1
+            }).ToList();
+        }
+
+        public List<LOJA_PEDIDO_PGTO> CreateLojaPedidoPgtoConector(List<PedidoPgtoConector> pgtos)
+        {
+            return pgtos.Select(pgto => new LOJA_PEDIDO_PGTO
+            {
+                CODIGO_FILIAL_ORIGEM = pgto.CODIGO_FILIAL_ORIGEM,
+                PARCELA = pgto.PARCELA,
+                TIPO_PGTO = pgto.TIPO_PGTO,
+                VALOR = pgto.VALOR,
+                VENCIMENTO = pgto.VENCIMENTO,
+                NUMERO_TITULO = pgto.NUMERO_TITULO,
+                MOEDA = pgto.MOEDA,
+                VALOR_MOEDA = pgto.VALOR_MOEDA,
+                NUMERO_APROVACAO_CARTAO = pgto.NUMERO_APROVACAO_CARTAO,
+                PARCELAS_CARTAO = pgto.PARCELAS_CARTAO,
+                VALOR_CANCELADO = pgto.VALOR_CANCELADO,
+                COTACAO = pgto.COTACAO,
+                TROCO = pgto.TROCO,
+                CHEQUE_CARTAO = pgto.CHEQUE_CARTAO,
+                VALOR_TAC = pgto.VALOR_TAC
+            }).ToList();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using VelviTix.ApplicationService;
+using VelviTix.Core.ViewModels.DAV;
+using Xunit;
+
+namespace WelroFen.Tests
+{
+    public class SmartSalesTests
+    {
+        [Fact]
+        public void Download_FailureIsSwallowedAndSkipsTheRest()
+        {
+            string diretorio = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(diretorio);
+            File.WriteAllText(Path.Combine(diretorio, "01_script.sql"), "SELECT 1");
+
+            new AppPosSmartSalesFull().Download("L1", diretorio);
+
+            Assert.True(File.Exists(Path.Combine(diretorio, "01_script.sql")));
+            Assert.False(Directory.Exists(Path.Combine(diretorio, "Scripts Executados")));
+        }
+
+        [Fact]
+        public void Upload_SendThatFailsReturnsFalseSoTheRowStaysPending()
+        {
+            DAV dav = new DAV { Id = "F1", OrderId = "O1", ClientId = "client", ChannelId = "site", Status = "BILLED", TipoEntrega = 1, LX_PEDIDO_ORIGEM = 4, PEDIDO = 1 };
+
+            Assert.False(new OrderApplicationService().PutFinalStatus(dav).GetAwaiter().GetResult());
+        }
+    }
+}
