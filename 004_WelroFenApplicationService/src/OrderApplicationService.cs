@@ -251,7 +251,7 @@ namespace WelroFen.ApplicationService
 
 
                                 new LogCustomException(9220, String.Format("omsPaymentCaptured = {0}", omsPaymentcaptured), 0, Envio.Nenhum, TipoEnvio.DownloadPedidos,
-                                    TipoServico.BeltaroMicrovixSync, item.ToString(), String.Empty);
+                                    TipoServico.BeltaroMicrovixSync, item.ToString(), String.Empty, String.Empty, String.Empty);
 
                                 // With ".T." a fulfilment is kept only when every payment reports
                                 // IsCaptured; one uncaptured payment drops the whole fulfilment.
