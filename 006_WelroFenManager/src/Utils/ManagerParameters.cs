@@ -197,7 +197,7 @@ namespace WelroFen.Manager.Utils
 
                 var connectionStrings = configuration.ConnectionStrings;
                 var connectionSection = configuration.ConnectionStrings;
-                // Entries are removed from and added back to the same collection inside this loop.
+                // Entries are removed from and added back to the collection while the loop walks a copy of it.
                 foreach (System.Configuration.ConnectionStringSettings cs in configuration.ConnectionStrings.ConnectionStrings.Cast<System.Configuration.ConnectionStringSettings>().ToList())
                 {
                     var cString = cs.ToString();
@@ -581,6 +581,7 @@ namespace WelroFen.Manager.Utils
         /// </summary>
         public void GetParameters()
         {
+            var utilRepository = new WelroFen.Repository.Utils.Util();
 
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             System.Configuration.AppSettingsSection config = null;
