@@ -97,7 +97,7 @@ namespace VelviTix.ApplicationService.UtilApp
                         // and the file is still archived and deleted, so it will not be retried on
                         // the next run.
                         success = false;
-                        new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex, null);
+                        new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex);
 
                         StringBuilder sbLog = new StringBuilder();
                         sbLog.AppendLine("Ocorreu um erro durante a execução do Script SQL");
@@ -190,7 +190,7 @@ namespace VelviTix.ApplicationService.UtilApp
             catch (Exception ex)
             {
                 success = false;
-                new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex, null);
+                new LogCustomException().LogEventViewer("ExecutaScriptSQL", ex);
                 // Rethrowing with "throw ex" resets the stack trace to this method.
                 throw ex;
             }
