@@ -18,11 +18,16 @@ namespace VelviTix.ApplicationService
     {
         private const string FormatoDataApi = "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.000Z'";
 
+        // The store code the service passes to GetOrdertList; the Smart Sales parameters are read
+        // under it, as the service reads them to decide that Smart Sales is configured.
+        private string codigoLojaOMS;
+
         #region Download
 
         public List<Order> GetOrdertList(string codigoLoja)
         {
-            string json = GetJSONWebFromSmartSales("orders/locations/" + codigoLoja).GetAwaiter().GetResult();
+            codigoLojaOMS = codigoLoja;
+            string json = EnviaSmartSales(HttpMethod.Get, "orders/locations/" + codigoLoja, null).GetAwaiter().GetResult();
 
             return json == null ? null : JsonConvert.DeserializeObject<FulFillmentList>(json).Data;
         }
@@ -58,14 +63,11 @@ namespace VelviTix.ApplicationService
             {
                 try
                 {
-                    if (order.Fulfillments.First().Type.Contains("SHIPMENT"))
-                    {
-                        pedidoRepository.CreateDavShipFrom(order);
-                    }
-                    else
-                    {
-                        pedidoRepository.CreateDav(order);
-                    }
+                    DAV dav = order.Fulfillments.First().Type.Contains("SHIPMENT") ? pedidoRepository.CreateDavShipFrom(order) : pedidoRepository.CreateDav(order);
+
+                    // Confirms the import, as the OMS download does with PutOrder, so Smart Sales
+                    // does not send the order again.
+                    PutOrder(dav).GetAwaiter().GetResult();
                 }
                 catch (Exception e)
                 {
@@ -84,7 +86,7 @@ namespace VelviTix.ApplicationService
         {
             foreach (PendingDAV item in pendingDav)
             {
-                string json = GetJSONWebFromSmartSales("orders/" + item.orderId.Trim()).GetAwaiter().GetResult();
+                string json = EnviaSmartSales(HttpMethod.Get, "orders/" + item.orderId.Trim(), null).GetAwaiter().GetResult();
 
                 if (json == null)
                     continue;
@@ -102,18 +104,34 @@ namespace VelviTix.ApplicationService
             return pendingDav;
         }
 
-        private async Task<string> GetJSONWebFromSmartSales(string urlData)
+        /// <summary>
+        /// Confirms an imported order to Smart Sales with the status, operator and pre-sale number
+        /// that CreateDav set, in the body the OMS download's PutOrder sends.
+        /// </summary>
+        public Task<string> PutOrder(DAV dav)
         {
+            var dados = new { id = dav.Id, orderId = dav.OrderId, channelId = dav.ChannelId, clientId = dav.ClientId, status = dav.Status, processedAt = FormatDataUTCApi(dav.ProcessedAt),
+                @operator = new { id = dav.OperatorId, name = dav.OperatorName }, pdvCode = dav.BackOfficeId };
+
+            return EnviaSmartSales(HttpMethod.Put, "orders/" + dav.OrderId, dados);
+        }
+
+        // Returns the response body, or null when the parameters are empty or the request fails
+        // (both logged).
+        private async Task<string> EnviaSmartSales(HttpMethod metodo, string urlData, object dados)
+        {
+            TipoEnvio tipoEnvio = metodo == HttpMethod.Get ? TipoEnvio.GET : TipoEnvio.PUT;
+            string json = dados == null ? String.Empty : JsonConvert.SerializeObject(dados, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
+
             try
             {
                 Util util = new Util();
-                string codigoFilial = util.GetCodigoNomeFilial().COD_FILIAL.Trim();
-                string urlGet = util.DbGetFxParametroLojaValue("SMARTSALES_URL_GET", codigoFilial, "").Trim();
-                string apiKey = util.DbGetFxParametroLojaValue("SMARTSALES_APIKEY", codigoFilial, "").Trim();
+                string urlGet = util.DbGetFxParametroLojaValue("SMARTSALES_URL_GET", codigoLojaOMS, "").Trim();
+                string apiKey = util.DbGetFxParametroLojaValue("SMARTSALES_APIKEY", codigoLojaOMS, "").Trim();
 
                 if (String.IsNullOrEmpty(urlGet) || String.IsNullOrEmpty(apiKey))
                 {
-                    new LogCustomException(1005, "GetJSONWebFromSmartSales", 0, Envio.Download, TipoEnvio.GET, TipoServico.FULLFILMENTS, String.Empty, urlData, String.Empty, "Alguns paramêtros estão vazios.");
+                    new LogCustomException(1005, "EnviaSmartSales", 0, Envio.Download, tipoEnvio, TipoServico.FULLFILMENTS, json, urlData, String.Empty, "Alguns paramêtros estão vazios.");
                     return null;
                 }
 
@@ -122,12 +140,18 @@ namespace VelviTix.ApplicationService
                     httpClient.DefaultRequestHeaders.Add("x-api-key", apiKey);
                     httpClient.BaseAddress = new Uri(urlGet.EndsWith("/") ? urlGet : urlGet + "/");
 
-                    return await httpClient.GetStringAsync(urlData);
+                    HttpRequestMessage request = new HttpRequestMessage(metodo, urlData);
+                    if (dados != null)
+                        request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+
+                    HttpResponseMessage response = await httpClient.SendAsync(request);
+                    response.EnsureSuccessStatusCode();
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)
             {
-                new LogCustomException(1006, "GetJSONWebFromSmartSales", 0, Envio.Download, TipoEnvio.GET, TipoServico.FULLFILMENTS, String.Empty, urlData, ex.StackTrace, "Erro ao fazer Download dos pedidos Smart Sales: " + ex.Message);
+                new LogCustomException(1006, "EnviaSmartSales", 0, Envio.Download, tipoEnvio, TipoServico.FULLFILMENTS, json, urlData, ex.StackTrace, "Erro ao comunicar com a Smart Sales: " + ex.Message);
                 return null;
             }
         }
