@@ -12,6 +12,8 @@ namespace WelroFen.Tests
         {
             var exe = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, "WelroFen.Service.exe");
             File.WriteAllText(exe, "");
+            var dataAccess = Path.Combine(Path.GetDirectoryName(exe), "WelroFen.DataAccess.dll");
+            File.WriteAllText(dataAccess, "");
             File.WriteAllText(exe + ".config", @"<configuration><appSettings>
   <add key=""directoryService"" value="""" /><add key=""serviceName"" value="""" /><add key=""serviceAccount"" value="""" /><add key=""timeProcess"" value="""" />
   <add key=""windowsAuthentication"" value="""" /><add key=""serverDB"" value="""" /><add key=""databaseDB"" value="""" /><add key=""userDB"" value="""" />
@@ -29,6 +31,12 @@ namespace WelroFen.Tests
             {
                 Assert.DoesNotContain(file.AppSettings.Settings[key].Value, new[] { @"srv\SQL", "LOJA", "sa", "senha", "" });
             }
+            var repositories = ConfigurationManager.OpenExeConfiguration(dataAccess).AppSettings.Settings;
+            foreach (var key in new[] { "windowsAuthentication", "serverDB", "databaseDB", "userDB", "pwdDB", "CodigoFilial", "NomeFilial", "CodigoTerminal", "TipoCliente" })
+            {
+                Assert.Equal(file.AppSettings.Settings[key].Value, repositories[key].Value);
+            }
+            Assert.Equal("CENTRO", repositories["NomeFilial"].Value);
             Assert.Contains(@"Data Source=srv\SQL;Initial Catalog=LOJA;Persist Security Info=True;User ID=sa;Password=senha", file.ConnectionStrings.ConnectionStrings["WelroFenDBEntities"].ConnectionString);
             var read = new ManagerParameters { _Path = exe };
             read.GetParameters();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using VelviTix.Core.ViewModels.Conector;
 using WelroFen.Repository;
 using WelroFen.Repository.Utils;
@@ -88,6 +89,39 @@ namespace WelroFen.Tests
             var pedido = new PedidoConector(new PedidoCabecalhoConector(), new List<PedidoProdutoConector>(), new List<PedidoPgtoConector>(), new List<PedidoEntregaConector>(), new List<PedidoParcelaFiscalConector>());
 
             Assert.False(new OrderRepository("Data Source=.").ValidaPedidoConector(pedido, 99));
+        }
+
+        [DllImport("libc")]
+        private static extern int mkdir(string pasta, int modo);
+
+        [DllImport("libc")]
+        private static extern int link(string existente, string novo);
+
+        public class Servico : MarshalByRefObject
+        {
+            public string Conexao() => new OrderRepository("").ConnectionString;
+        }
+
+        [Fact]
+        public void OrderRepository_BuiltAsTheServiceBuildsItConnectsFromTheShippedDataAccessConfig()
+        {
+            // The repository takes its folder from its location up to the last backslash, as on
+            // Windows. Loaded from the folder named "<pasta>\bin" (made with libc, since Mono maps
+            // backslashes in managed calls), it opens <pasta>\WelroFen.DataAccess.dll.config, which
+            // MONO_IOMAP maps to the shipped file copied into <pasta>.
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string pasta = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            foreach (string arquivo in Directory.GetFiles(bin, "WelroFen.DataAccess.dll*"))
+                File.Copy(arquivo, Path.Combine(pasta, Path.GetFileName(arquivo)));
+            Assert.Equal(0, mkdir(pasta + "\\bin", Convert.ToInt32("755", 8)));
+            foreach (string dll in Directory.GetFiles(bin, "*.dll"))
+                Assert.Equal(0, link(dll, pasta + "\\bin/" + Path.GetFileName(dll)));
+
+            AppDomain dominio = AppDomain.CreateDomain("servico", null, new AppDomainSetup { ApplicationBase = pasta + "\\bin" });
+            Servico servico = (Servico)dominio.CreateInstanceAndUnwrap(typeof(Servico).Assembly.FullName, typeof(Servico).FullName);
+
+            Assert.Equal("Data Source=localhost;Initial Catalog=WELROFEN;Integrated Security=false;Persist Security Info=True;User ID=sa;Password=", servico.Conexao());
+            AppDomain.Unload(dominio);
         }
     }
 }

@@ -151,6 +151,12 @@ namespace WelroFen.Manager.Utils
                 // just saved.
                 System.Configuration.ConfigurationManager.RefreshSection("appSettings");
 
+                // The repositories read the database and store fields from
+                // WelroFen.DataAccess.dll.config beside the service, so they get the same values.
+                string[] chavesDataAccess = { "windowsAuthentication", "serverDB", "databaseDB", "userDB", "pwdDB", "CodigoFilial", "NomeFilial", "CodigoTerminal", "TipoCliente" };
+                this.UpdateAppSettings(chavesDataAccess.ToDictionary(chave => chave, chave => config.Settings[chave].Value),
+                    Path.Combine(Path.GetDirectoryName(configuration.FilePath), "WelroFen.DataAccess.dll"));
+
                 if (!string.IsNullOrEmpty(pathServico))
                 {
                     // Connection strings are rebuilt only after appSettings is saved, from the
