@@ -263,7 +263,7 @@ namespace WelroFen.ApplicationService
 
                                     foreach (var itemPayment in fulFilment.Order.Payments)
                                     {
-                                        if (!itemPayment.IsCaptured)
+                                        if (itemPayment.IsCaptured != true)
                                         {
                                             captured = false;
                                         }

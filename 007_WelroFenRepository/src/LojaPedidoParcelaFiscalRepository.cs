@@ -14,7 +14,10 @@ namespace WelroFen.Repository
         public List<LOJA_PEDIDO_PARCELA_FISCAL> CreateLojaPedidoParcelaFiscal(Fulfillment fulfillment, decimal valorTotal)
         {
             string codigoFilial = new Util().GetCodigoNomeFilial().COD_FILIAL;
-            decimal valorPagamentos = fulfillment.Order.Payments.Sum(x => x.Amount);
+            // Each payment is scaled to the product total by its share of the payments' sum. When
+            // they sum to 0 there is no share to take, and each keeps its own amount, as a zero
+            // rounded total falls back to the raw one in CreateDav.
+            decimal valorPagamentos = fulfillment.Order.Payments.Sum(x => x.Amount ?? 0);
 
             return fulfillment.Order.Payments.Select((payment, i) => new LOJA_PEDIDO_PARCELA_FISCAL
             {
@@ -23,7 +26,7 @@ namespace WelroFen.Repository
                 CODIGO_FILIAL = codigoFilial,
                 TERMINAL = payment.extensionAttributes.fisco.CardGroup.IdTermPag,
                 ORDEM_ENVIO = i + 1,
-                VALOR = Math.Round(payment.Amount * valorTotal / valorPagamentos, 2),
+                VALOR = valorPagamentos > 0 ? Math.Round((payment.Amount ?? 0) * valorTotal / valorPagamentos, 2) : payment.Amount ?? 0,
                 CNPJ_CREDENCIADORA = payment.extensionAttributes.fisco.CardGroup.IntermediaryCnpj,
                 AUTORIZACAO = payment.extensionAttributes.fisco.CardGroup.Authorization,
                 BANDEIRA = payment.extensionAttributes.fisco.CardGroup.Brand,

@@ -14,14 +14,17 @@ namespace WelroFen.Repository
         public List<LOJA_PEDIDO_PGTO> CreateLojaPedidoPgto(Fulfillment fulfillment, decimal valorTotal)
         {
             string codigoFilial = new Util().GetCodigoNomeFilial().COD_FILIAL;
-            decimal valorPagamentos = fulfillment.Order.Payments.Sum(x => x.Amount);
+            // Each payment is scaled to the product total by its share of the payments' sum. When
+            // they sum to 0 there is no share to take, and each keeps its own amount, as a zero
+            // rounded total falls back to the raw one in CreateDav.
+            decimal valorPagamentos = fulfillment.Order.Payments.Sum(x => x.Amount ?? 0);
 
             return fulfillment.Order.Payments.Select(payment => new LOJA_PEDIDO_PGTO
             {
                 CODIGO_FILIAL_ORIGEM = codigoFilial,
-                PARCELA = payment.PaymentNumber.ToString(),
+                PARCELA = (payment.PaymentNumber ?? 0).ToString(),
                 TIPO_PGTO = payment.extensionAttributes.MethodType,
-                VALOR = Math.Round(payment.Amount * valorTotal / valorPagamentos, 2),
+                VALOR = valorPagamentos > 0 ? Math.Round((payment.Amount ?? 0) * valorTotal / valorPagamentos, 2) : payment.Amount ?? 0,
                 VENCIMENTO = payment.extensionAttributes.TransactionDate ?? DateTime.Now,
                 NUMERO_TITULO = payment.extensionAttributes.AuthorizationCode,
                 BANCO = payment.extensionAttributes.BankCode,

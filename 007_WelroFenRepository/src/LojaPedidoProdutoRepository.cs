@@ -259,9 +259,9 @@ namespace WelroFen.Repository
                     {
                         // The rounded totals are used only when the rounding difference is
                         // non-zero. Otherwise the raw totals are used.
-                        giftPackagePrice = value.totalsRoundedDiff.giftPackagePrice != 0
-                            ? value.totalsRounded.giftPackagePrice
-                            : value.totals.giftPackagePrice;
+                        giftPackagePrice = (value.totalsRoundedDiff.giftPackagePrice ?? 0) != 0
+                            ? value.totalsRounded.giftPackagePrice ?? 0
+                            : value.totals.giftPackagePrice ?? 0;
                     }
 
                     if (giftPackagePrice > 0)
@@ -299,11 +299,11 @@ namespace WelroFen.Repository
                         if (itemFulfillment.Value.totalsRoundedDiff != null &&
                             itemFulfillment.Value.totalsRounded.priceDiscounted > decimal.Zero)
                         {
-                            priceProdutoWithDescont = itemFulfillment.Value.totalsRounded.priceDiscounted + giftPackagePriceUnit;
+                            priceProdutoWithDescont = (itemFulfillment.Value.totalsRounded.priceDiscounted ?? 0) + giftPackagePriceUnit;
                         }
                         else
                         {
-                            priceProdutoWithDescont = itemFulfillment.Value.totals.priceDiscounted + giftPackagePriceUnit;
+                            priceProdutoWithDescont = (itemFulfillment.Value.totals.priceDiscounted ?? 0) + giftPackagePriceUnit;
                         }
 
                         // A prize item priced at zero falls back to the order item's catalog
@@ -357,33 +357,33 @@ namespace WelroFen.Repository
                         // First rule: the discount is the base price minus the charged price, when
                         // the two differ at 2 decimals. For example, base 100.00 and price 90.00
                         // give a discount of 10.00.
-                        if (decimal.Round(item.BasePrice, 2) != decimal.Round(itemFulfillment.Value.totals.price, 2))
+                        if (decimal.Round(item.BasePrice, 2) != decimal.Round(itemFulfillment.Value.totals.price ?? 0, 2))
                         {
                             // The rounded price is used only when a rounding difference exists and
                             // the rounded price is positive.
-                            if (itemFulfillment.Value.totalsRoundedDiff.price != 0 &&
+                            if ((itemFulfillment.Value.totalsRoundedDiff.price ?? 0) != 0 &&
                                 itemFulfillment.Value.totalsRounded.price > decimal.Zero)
                             {
-                                descPrice = item.BasePrice - itemFulfillment.Value.totalsRounded.price;
+                                descPrice = item.BasePrice - (itemFulfillment.Value.totalsRounded.price ?? 0);
                             }
                             else
                             {
-                                descPrice = item.BasePrice - itemFulfillment.Value.totals.price;
+                                descPrice = item.BasePrice - (itemFulfillment.Value.totals.price ?? 0);
                             }
                         }
 
                         // Second rule: this applies only if the first rule produced nothing. It
                         // uses totalDiscount when the discounted price differs from the price.
-                        if (descPrice == 0 && decimal.Round(itemFulfillment.Value.totals.priceDiscounted, 2) != decimal.Round(itemFulfillment.Value.totals.price, 2))
+                        if (descPrice == 0 && decimal.Round(itemFulfillment.Value.totals.priceDiscounted ?? 0, 2) != decimal.Round(itemFulfillment.Value.totals.price ?? 0, 2))
                         {
-                            if (itemFulfillment.Value.totalsRoundedDiff.totalDiscount != 0 &&
+                            if ((itemFulfillment.Value.totalsRoundedDiff.totalDiscount ?? 0) != 0 &&
                                 itemFulfillment.Value.totalsRounded.totalDiscount > decimal.Zero)
                             {
-                                descPrice = itemFulfillment.Value.totalsRounded.totalDiscount;
+                                descPrice = itemFulfillment.Value.totalsRounded.totalDiscount ?? 0;
                             }
                             else
                             {
-                                descPrice = itemFulfillment.Value.totals.totalDiscount;
+                                descPrice = itemFulfillment.Value.totals.totalDiscount ?? 0;
                             }
                         }
 
@@ -695,8 +695,8 @@ namespace WelroFen.Repository
             // The rounded items amount is the target when it is positive. Otherwise the raw totals
             // are used.
             decimal TotalFullfiment = fulfillment.totalsRounded.itemsAmount > 0 ?
-                                      fulfillment.totalsRounded.itemsAmount :
-                                      fulfillment.Totals.itemsAmount;
+                                      fulfillment.totalsRounded.itemsAmount ?? 0 :
+                                      fulfillment.Totals.itemsAmount ?? 0;
 
             try
             {
@@ -717,7 +717,7 @@ namespace WelroFen.Repository
                 {
                     // For example, lines summing to 10.02 in wrap against an order amount of 10.00
                     // give +0.02, which is taken off the split unit.
-                    somaPrecoLiquidoOutrasDespesas = totalEmbalagem - fulfillment.Order.totals.giftPackageAmount;
+                    somaPrecoLiquidoOutrasDespesas = totalEmbalagem - (fulfillment.Order.totals.giftPackageAmount ?? 0);
 
                     foreach (var valorLojPedidoProduto in listaProdutos)
                     {

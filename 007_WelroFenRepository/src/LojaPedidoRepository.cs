@@ -24,7 +24,7 @@ namespace WelroFen.Repository
             Filial filial = util.GetCodigoNomeFilial();
             DateTime agora = util.getDateDb();
 
-            return new LOJA_PEDIDO
+            LOJA_PEDIDO lojaPedido = new LOJA_PEDIDO
             {
                 CODIGO_FILIAL_ORIGEM = filial.COD_FILIAL,
                 CODIGO_FILIAL_RETIRADA = filial.COD_FILIAL.Trim(),
@@ -54,7 +54,9 @@ namespace WelroFen.Repository
                 CNPJ_ESTABELECIMENTO = util.GetCnpj(filial.FILIAL).CGC_CPF.Trim(),
                 TIPO_ECF = "",
                 TITULO_DAV = "ORCAMENTO",
-                LX_PEDIDO_ORIGEM = 6,
+                // 4 is the OMS origin that billing, PreparaVenda, RetornarPedidoParaPendente and the
+                // upload read; 6 is the Smart Sales one.
+                LX_PEDIDO_ORIGEM = 4,
                 ID_PEDIDO_ORIGEM = fulfillment.Order.Id,
                 ID_ENTREGA_ORIGEM = fulfillment.Id,
                 SITUACAO_OMS = 1,
@@ -62,6 +64,10 @@ namespace WelroFen.Repository
                 CHANNEL_ID = fulfillment.Order.ChannelId,
                 OUTRAS_DESPESAS_ITENS = outrasDespesas
             };
+
+            // The same checks the Smart Sales builder runs: the first rule that fails logs and throws.
+            ValidLojaPedido(lojaPedido, fulfillment.Order);
+            return lojaPedido;
         }
 
         public LOJA_PEDIDO CreateObjectLojaPedidoShipFrom(Fulfillment fulfillment, CLIENTES_VAREJO cliente, decimal valorTotal, decimal outrasDespesas, decimal desconto)
@@ -124,9 +130,12 @@ namespace WelroFen.Repository
                 return;
             }
 
+            // LOJA_OMS_LOG has no column for the OMS locationId (CODIGO_FILIAL_ORIGEM is the store's
+            // code), the channelId or an end time: DATA_HORA takes the start, and the callers pass
+            // the same time for both.
             using (var db = new WelroFenDBEntities())
             {
-                db.LOJA_OMS_LOG.Add(new LOJA_OMS_LOG { CODIGO_FILIAL_ORIGEM = locationId, ID_PEDIDO_ORIGEM = orderId, ID_ENTREGA_ORIGEM = fulfillmentId, DESCR_ERRO = codigo + " - " + mensagem, DATA_HORA = dataInicio });
+                db.LOJA_OMS_LOG.Add(new LOJA_OMS_LOG { CODIGO_FILIAL_ORIGEM = new Util().GetCodigoNomeFilial().COD_FILIAL, ID_PEDIDO_ORIGEM = orderId, ID_ENTREGA_ORIGEM = fulfillmentId, DESCR_ERRO = codigo + " - " + mensagem, DATA_HORA = dataInicio });
                 db.SaveChanges();
             }
         }

@@ -36,7 +36,7 @@ namespace WelroFen.Repository
                     // lands in the catch below.
                     loja_venda_parcelas.PARCELA = payment.Installments.PadLeft(2, '0');
                     loja_venda_parcelas.COD_CREDENCIADORA = null;
-                    loja_venda_parcelas.VALOR = payment.Amount;
+                    loja_venda_parcelas.VALOR = payment.Amount ?? 0;
                     loja_venda_parcelas.CNPJ_CREDENCIADORA = null;
                     loja_venda_parcelas.AUTORIZACAO = null;
                     loja_venda_parcelas.BANDEIRA = null;

@@ -216,7 +216,7 @@ namespace WelroFen.Repository
                     totalPreUltimaParcela = 0;
                     foreach (VelviTix.Core.ViewModels.Order.Payment paymentAux in payments)
                     {
-                        totalPreUltimaParcela = totalPreUltimaParcela + paymentAux.Amount;
+                        totalPreUltimaParcela = totalPreUltimaParcela + (paymentAux.Amount ?? 0);
                     }
                 }
 

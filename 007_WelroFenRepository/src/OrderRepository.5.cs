@@ -86,7 +86,7 @@ namespace WelroFen.Repository
                 // The rounded totals win whenever their item amount is positive. Example:
                 // itemsAmount 199.995 rounds to 200.00 with banker's rounding, which is
                 // Decimal.Round's default.
-                var totalPedido = (fulfillment.totalsRounded.itemsAmount > 0) ? Decimal.Round(fulfillment.totalsRounded.itemsAmount,2) : Decimal.Round(fulfillment.Totals.itemsAmount, 2);
+                var totalPedido = (fulfillment.totalsRounded.itemsAmount > 0) ? Decimal.Round(fulfillment.totalsRounded.itemsAmount ?? 0,2) : Decimal.Round(fulfillment.Totals.itemsAmount ?? 0, 2);
                 // Items are adjusted when net sales minus other expenses differ from the order
                 // total. They are also adjusted when other expenses are present but differ from
                 // the gift package amount.

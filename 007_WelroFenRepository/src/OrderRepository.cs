@@ -127,7 +127,7 @@ namespace WelroFen.Repository
 
                 // Prefers the rounded channel total when it is positive and otherwise falls back
                 // to the raw total, both rounded to 2 places. For example, 99.999 becomes 100.00.
-                var depois = fulfillment.totalsRounded.itemsAmount > 0 ? decimal.Round(fulfillment.totalsRounded.itemsAmount, 2) : decimal.Round(fulfillment.Totals.itemsAmount, 2);
+                var depois = fulfillment.totalsRounded.itemsAmount > 0 ? decimal.Round(fulfillment.totalsRounded.itemsAmount ?? 0, 2) : decimal.Round(fulfillment.Totals.itemsAmount ?? 0, 2);
 
                 // The lines are rebuilt when net products minus gift-package expenses differ from
                 // the channel item total, or when there are expenses that differ from the channel

@@ -24,8 +24,8 @@ namespace VelviTix.Core.ViewModels.Order
         public string Type { get; set; }
         public DateTime UpdatedAt { get; set; }
         public string Id { get; set; }
-        public DateTime Birthdate { get; set; }
-        public DateTime RegisteredAt { get; set; }
+        public DateTime? Birthdate { get; set; }
+        public DateTime? RegisteredAt { get; set; }
         public Addresses Addresses { get; set; }
         public List<Telephone> Telephones { get; set; }
         public List<Document> Documents { get; set; }

@@ -78,11 +78,11 @@ namespace VelviTix.Core.ViewModels.Order
 
     public class Totals
     {
-        public decimal itemsAmount { get; set; }
-        public decimal giftPackageAmount { get; set; }
-        public decimal giftPackagePrice { get; set; }
-        public decimal price { get; set; }
-        public decimal priceDiscounted { get; set; }
-        public decimal totalDiscount { get; set; }
+        public decimal? itemsAmount { get; set; }
+        public decimal? giftPackageAmount { get; set; }
+        public decimal? giftPackagePrice { get; set; }
+        public decimal? price { get; set; }
+        public decimal? priceDiscounted { get; set; }
+        public decimal? totalDiscount { get; set; }
     }
 }

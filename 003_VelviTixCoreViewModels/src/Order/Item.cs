@@ -26,10 +26,10 @@ namespace VelviTix.Core.ViewModels.Order
         public string Gtin { get; set; }
         public string Image { get; set; }
         public string Url { get; set; }
-        public decimal Weight { get; set; }
-        public int Width { get; set; }
-        public int Height { get; set; }
-        public int Length { get; set; }
+        public decimal? Weight { get; set; }
+        public int? Width { get; set; }
+        public int? Height { get; set; }
+        public int? Length { get; set; }
         public ExtensionAttributesItem ExtensionAttributes { get; set; }
 
         public Item()

@@ -64,14 +64,14 @@ namespace VelviTix.Core.ViewModels.Order
         public Details Details { get; set; }
         public string PaymentId { get; set; }
         public string Status { get; set; }
-        public decimal Amount { get; set; }
+        public decimal? Amount { get; set; }
         public DateTime? BoletoExpiresAt { get; set; }
         public string TransactionNumber { get; set; }
         public string FraudCheckStatus { get; set; }
         public string Brand { get; set; }
-        public bool IsCaptured { get; set; }
+        public bool? IsCaptured { get; set; }
         public string Installments { get; set; }
-        public int PaymentNumber { get; set; }
+        public int? PaymentNumber { get; set; }
         public string Type { get; set; }
         public string Method { get; set; }
         public string paymentOperatorNumber { get; set; }
