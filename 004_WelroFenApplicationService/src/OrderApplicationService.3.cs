@@ -17,7 +17,7 @@ namespace WelroFen.ApplicationService
     public partial class OrderApplicationService
     {
 
-        public async Task<bool> PostException(DAV dav, string type)
+        public async Task<bool> PostException(DAV dav, string type, bool geraCredito = true)
         {
             Util util = new Util();
             var baseAddress = util.DbGetFxParametroLojaValue("OMS_URL_POST", util.GetCodigoNomeFilial().COD_FILIAL.Trim(), string.Empty).Trim().ToLower();
@@ -55,7 +55,7 @@ namespace WelroFen.ApplicationService
                         fulfillmentId = dav.Id,
                         type = type.ToLower(),
                         origin = "REFUND",
-                        instruction = instruction,
+                        instruction = geraCredito ? instruction : null,
                         atualizaReturn = atualizaReturn,
                         deliveryFees = dav.OUTRAS_DESPESAS_ITENS,
                         placedAt = (DateTime.Parse(System.TimeZoneInfo.ConvertTimeToUtc(processedAt, TimeZoneInfo.Local).ToString())).ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.000Z'"),

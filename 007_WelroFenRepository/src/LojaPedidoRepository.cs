@@ -138,5 +138,52 @@ namespace WelroFen.Repository
                 return db.LOJA_OMS_LOG.Any(x => x.ID_PEDIDO_ORIGEM == orderId);
             }
         }
+
+        /// <summary>
+        /// The Smart Sales read of W_OMS_PEDIDO, plus the invoice columns that the OMS upload sends
+        /// (invoice type, sale DF-e, sale CF and donation NF-e), matched to each order by PEDIDO and
+        /// fulfillment id. Errors are logged under 1052, as in the Smart Sales read.
+        /// </summary>
+        public new System.Collections.Generic.List<VelviTix.Core.ViewModels.DAV.DAV> GetOmsPedido(string codigoFilial, long changeVersion)
+        {
+            var lstDav = base.GetOmsPedido(codigoFilial, changeVersion);
+
+            try
+            {
+                if (lstDav == null || lstDav.Count == 0)
+                {
+                    return lstDav;
+                }
+
+                System.Collections.Generic.List<W_OMS_PEDIDO> lstOmsPedido;
+                using (WelroFenDBEntities db = new WelroFenDBEntities())
+                {
+                    lstOmsPedido = db.W_OMS_PEDIDO.Where(p => p.CODIGO_FILIAL == codigoFilial && p.SYS_CHANGE_VERSION <= changeVersion).ToList();
+                }
+
+                foreach (var dav in lstDav)
+                {
+                    W_OMS_PEDIDO pedido = lstOmsPedido.FirstOrDefault(p => p.PEDIDO == dav.PEDIDO && (p.id == null ? "" : p.id.Trim()) == dav.Id);
+                    if (pedido == null)
+                    {
+                        continue;
+                    }
+
+                    dav.Invoice.Type = pedido.INVOICE_TYPE;
+                    dav.InvoiceDFEVenda = new VelviTix.Core.ViewModels.DAV.Invoice { Id = pedido.DFE_VENDA_ID, Number = pedido.DFE_VENDA_NUMBER, IssueaAt = pedido.DFE_VENDA_ISSUEDAT };
+                    dav.DFEVenda = new VelviTix.Core.ViewModels.DAV.NFE { SerialNumber = pedido.DFE_VENDA_SERIALNUMBER, Operation = pedido.DFE_VENDA_OPERATION, Eletronickey = pedido.DFE_VENDA_ELETRONICKEY, AutorizationProtocol = pedido.DFE_VENDA_AUTORIZATION_PROTOCOL, Observation = pedido.DFE_VENDA_OBSERVATION, Xml = pedido.DFE_VENDA_INVOICE_XML };
+                    dav.InvoiceCFVenda = new VelviTix.Core.ViewModels.DAV.Invoice { Id = pedido.CF_VENDA_ID, Number = pedido.CF_VENDA_NUMBER, IssueaAt = pedido.CF_VENDA_ISSUEDAT };
+                    dav.CFVenda = new VelviTix.Core.ViewModels.DAV.NFE { SerialNumber = pedido.CF_VENDA_SERIALNUMBER, Operation = pedido.CF_VENDA_OPERATION, Eletronickey = pedido.CF_VENDA_ELETRONICKEY, AutorizationProtocol = pedido.CF_VENDA_AUTORIZATION_PROTOCOL, Observation = pedido.CF_VENDA_OBSERVATION, Xml = pedido.CF_VENDA_INVOICE_XML };
+                    dav.InvoiceNFEDoacao = new VelviTix.Core.ViewModels.DAV.Invoice { Id = pedido.NFE_DOACAO_ID, Number = pedido.NFE_DOACAO_NUMBER, IssueaAt = pedido.NFE_DOACAO_ISSUEDAT };
+                    dav.NFEDoacao = new VelviTix.Core.ViewModels.DAV.NFE { SerialNumber = pedido.NFE_DOACAO_SERIALNUMBER, Operation = pedido.NFE_DOACAO_OPERATION, Eletronickey = pedido.NFE_DOACAO_ELETRONICKEY, AutorizationProtocol = pedido.NFE_DOACAO_AUTORIZATION_PROTOCOL, Observation = pedido.NFE_DOACAO_OBSERVATION, Xml = pedido.NFE_DOACAO_INVOICE_XML };
+                }
+            }
+            catch (Exception ex)
+            {
+                new LogCustomException(1052, string.Format("GetOmsPedido(Cod Filial={0}, ChangeVersion={1})", codigoFilial, changeVersion.ToString()), 0, Envio.Indefinido, TipoEnvio.DADOS, TipoServico.BANCO, string.Empty, string.Empty, ex.StackTrace, ex.Message, string.Empty, string.Empty);
+            }
+
+            return lstDav;
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace VelviTix.Core.ViewModels.DAV
 {
@@ -7,7 +9,15 @@ namespace VelviTix.Core.ViewModels.DAV
         public string id { get; set; }
         public string orderId { get; set; }
         public string channelId { get; set; }
-        public List<Invoice> invoices { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public List<Invoice> invoices { get; set; } = new List<Invoice>();
+
+        /// <summary>
+        /// Every other field of the fulfillment that was read, so that the PUT sends the whole
+        /// document back with the invoices added.
+        /// </summary>
+        [JsonExtensionData]
+        public IDictionary<string, JToken> others { get; set; } = new Dictionary<string, JToken>();
 
         public class Invoice
         {
@@ -17,6 +27,8 @@ namespace VelviTix.Core.ViewModels.DAV
             public string processedAt { get; set; }
             public string issuedAt { get; set; }
             public Nfe nfe { get; set; }
+            [JsonExtensionData]
+            public IDictionary<string, JToken> others { get; set; } = new Dictionary<string, JToken>();
 
             public Invoice()
             {
@@ -33,6 +45,8 @@ namespace VelviTix.Core.ViewModels.DAV
             public string observation { get; set; }
             public string invoicePdf { get; set; }
             public string invoiceXml { get; set; }
+            [JsonExtensionData]
+            public IDictionary<string, JToken> others { get; set; } = new Dictionary<string, JToken>();
         }
     }
 }
