@@ -182,8 +182,13 @@ namespace WelroFen.Service
                     catch (Exception ex)
                     {
                         // The failure is recorded by constructing this object, which is not
-                        // thrown. The sleep is skipped, so the next attempt starts straight away.
-                        LogCustomException _LogCustomException = new LogCustomException(1143, "Upload", 0, Envio.LOJA_SERVIDOR, TipoEnvio.LOJA_SERVIDOR, TipoServico.DOWNLOAD, string.Empty, string.Empty, ex.StackTrace, ex.Message, "", "");
+                        // thrown. The next attempt waits the same pause as a successful pass.
+                        try
+                        {
+                            LogCustomException _LogCustomException = new LogCustomException(1143, "Upload", 0, Envio.LOJA_SERVIDOR, TipoEnvio.LOJA_SERVIDOR, TipoServico.DOWNLOAD, string.Empty, string.Empty, ex.StackTrace, ex.Message, "", "");
+                        }
+                        catch { }
+                        Thread.Sleep(new TimeSpan(0, tempoProcesso, 0));
                     }
                     finally
                     {
@@ -313,9 +318,9 @@ namespace WelroFen.Service
                     }
                     catch (Exception ex)
                     {
-                        // As in Upload, a failed pass skips the sleep. If writing the error record
-                        // itself fails, that goes to the event log. Anything beyond that is
-                        // swallowed so the loop keeps running.
+                        // As in Upload, a failed pass still waits before the next attempt. If
+                        // writing the error record itself fails, that goes to the event log.
+                        // Anything beyond that is swallowed so the loop keeps running.
                         try
                         {
                             LogCustomException _LogCustomException = new LogCustomException(1144, string.Format("Download(tempoProcesso: {0}", tempoProcesso.ToString()), 0, Envio.RETORNO, TipoEnvio.LOJA_SERVIDOR, TipoServico.DOWNLOAD, string.Empty, string.Empty, ex.StackTrace, ex.Message, "", "");
@@ -328,6 +333,7 @@ namespace WelroFen.Service
                             }
                             catch { }
                         }
+                        Thread.Sleep(new TimeSpan(0, tempoProcesso, 0));
                     }
                     finally
                     {
