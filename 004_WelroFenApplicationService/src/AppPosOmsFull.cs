@@ -282,8 +282,8 @@ namespace WelroFen.ApplicationService
                                         GeraCreditoOMS = 0;
                                         foreach (var rote in credit)
                                         {
-                                            valorCreditoGerado = rote["VALOR_CREDITO"] == null ? 0:Convert.ToDecimal(rote["VALOR_CREDITO"].ToString());
-                                            GeraCreditoOMS = rote["GERA_CREDITO_OMS"] == null ? 0 : Convert.ToInt32(rote["GERA_CREDITO_OMS"].ToString());
+                                            valorCreditoGerado = rote["VALOR_CREDITO"] == null || rote["VALOR_CREDITO"] is DBNull ? 0:Convert.ToDecimal(rote["VALOR_CREDITO"].ToString());
+                                            GeraCreditoOMS = rote["GERA_CREDITO_OMS"] == null || rote["GERA_CREDITO_OMS"] is DBNull ? 0 : Convert.ToInt32(rote["GERA_CREDITO_OMS"].ToString());
                                         }
 
                                         // A partial cancellation is posted only when a credit
