@@ -101,12 +101,13 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             ResultUrl result = new ResultUrl();
             // Origin code 4 is set on every automatic order.
             param.LxPedidoOrigem = 4;
+            AppDomain domain = null;
 
             try
             {
-                // Each sale runs in a new AppDomain that is never unloaded here. Inputs and the
+                // Each sale runs in a new AppDomain that is unloaded once the sale ends. Inputs and the
                 // result pass as domain data because the callback is static.
-                AppDomain domain = AppDomain.CreateDomain("BeltaroMobComponents");
+                domain = AppDomain.CreateDomain("BeltaroMobComponents");
                 domain.SetData("strPedido", param.Pedido);
                 domain.SetData("strCodLoja", param.CodLoja);
                 domain.SetData("strTerminal", param.Terminal);
@@ -123,6 +124,11 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                 result.MensagemErro = ex.Message.ToString();
                 new LogCustomException(4003, "", 0, Envio.OMSPedidoOMS, TipoEnvio.FaturamentoAutomatico,
                                        TipoServico.PreparaVenda, "", "", ex.StackTrace, "Erro ao fazer Preparar pedidos OMS: " + ex.Message);
+            }
+            finally
+            {
+                if (domain != null)
+                    AppDomain.Unload(domain);
             }
 
             return result;
