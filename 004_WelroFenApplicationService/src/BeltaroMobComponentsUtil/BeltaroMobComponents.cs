@@ -24,14 +24,6 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
         public static string ConsultaNFCe(string filial, string numeroNF, string serieNF, string bGeraDanfe, string bDevolveXml, string versaoLayout, string ambienteNFCe)
         {
-            filial = "LOJA FILIAL SC";
-            numeroNF = "990023485";
-            serieNF = "875";
-            bGeraDanfe = "true";
-            bDevolveXml = "false";
-            versaoLayout = "4.0";
-            ambienteNFCe = "";
-
             object[] matrizArgs = { filial, numeroNF, serieNF, bGeraDanfe, bDevolveXml, versaoLayout, ambienteNFCe };
 
             // GetTypeFromProgID returns null when the ProgID is not registered, and CreateInstance
