@@ -361,14 +361,15 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
         /// <summary>
         /// listaQrCodes must hold at least two entries: index 0 is used for the cancellation
-        /// section and index 1 for the original coupon section. A null list or a shorter one
-        /// throws. The line feed uses order 5, which repeats the footer's order.
+        /// section and index 1 for the original coupon section. A null list prints empty QR
+        /// codes, and a shorter one throws. The line feed uses order 5, which repeats the footer's order.
         /// </summary>
         public List<ImpressaoSmartPos> PreparaParaCancelamento(byte[] content, List<string> listaQrCodes = null)
         {
             List<ImpressaoSmartPos> impressoesSmartpos = new List<ImpressaoSmartPos>();
             List<string> qtdLinhas = new List<string>();
             LoadSatCancelamento(content);
+            listaQrCodes = listaQrCodes ?? new List<string> { string.Empty, string.Empty };
 
             var header = GetHeaderCancSat();
             qtdLinhas.AddRange(header);
