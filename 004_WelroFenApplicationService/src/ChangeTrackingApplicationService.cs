@@ -58,16 +58,18 @@ namespace WelroFen.ApplicationService
                             dav.Id = fulfillment.FulfilmentId;
 
                             changeTrackingRepository.SaveChangeTracking(dav);
+                            success = true;
                         }
                     }
                     else
                     {
                         changeTrackingRepository.SaveChangeTracking(dav);
+                        success = true;
                     }
                 }
                 
 
-                // Always returns false; callers cannot use the result to detect a save.
+                // Returns true once at least one save has been made.
                 return success;
             }
             catch (Exception ex)

@@ -56,16 +56,17 @@ namespace VelviTix.ApplicationService
                             dav.Id = item.FulfilmentId;
                             // Salva Change Tracking no  Banco do Beltaro POS
                             changeTracking.SaveChangeTracking(dav);
+                            success = true;
                         }
                     }
                     else { 
                         // Salva Change Tracking no  Banco do Beltaro POS
                         changeTracking.SaveChangeTracking(dav);
+                        success = true;
                     }
                 }
 
-                // Returns false even after a successful save, so callers cannot rely on this
-                // value.
+                // Returns true once at least one save has been made.
                 return success;
             }
             catch (Exception exception)
