@@ -429,13 +429,15 @@ namespace WelroFen.ApplicationService
                 // The branch code is lower-cased for the parameter lookup here, while the other
                 // methods only trim it. Configuration keyed by branch code must match both forms.
                 codFilial = util.GetCodigoNomeFilial().COD_FILIAL.Trim().ToLower();
-                // These values are neither trimmed nor lower-cased, unlike in the other methods.
-                // The URL also gets no trailing "/" added, so a base path without one loses its
-                // last segment when combined with urlData.
-                urlPut = util.DbGetFxParametroLojaValue("OMS_URL_PUT", codFilial, "");
+                // The credentials are neither trimmed nor lower-cased, unlike in the other methods.
+                // The URL is trimmed and gets a trailing "/" so that urlData appends to the full
+                // configured base path.
+                urlPut = util.DbGetFxParametroLojaValue("OMS_URL_PUT", codFilial, "").Trim();
                 clientId = util.DbGetFxParametroLojaValue("OMS_CLIENT_ID", codFilial, "");
                 senha = util.DbGetFxParametroLojaValue("OMS_SENHA", codFilial, "");
 
+                if (!urlPut.EndsWith("/"))
+                    urlPut += "/";
 
                 var requestModel = new
                 {
