@@ -227,9 +227,9 @@ namespace WelroFen.ApplicationService
 
         /// <summary>
         /// Attaches the sale, CF and donation invoices carried on dav to its fulfillment, skipping
-        /// the kind already named by dav.Invoice.Type. dav is dereferenced before any null check,
-        /// so the channel, order, idFulfillment and ticket parameters only matter when dav is
-        /// non-null, and then dav's values are used anyway.
+        /// the kind already named by dav.Invoice.Type. When dav is null nothing is sent, so the
+        /// channel, order, idFulfillment and ticket parameters are never used; dav's values are
+        /// used instead.
         /// </summary>
         public async void PutInvoices(DAV dav = null, string channel = null, string order = null, string idFulfillment = null, string ticket = null)
         {
@@ -237,7 +237,7 @@ namespace WelroFen.ApplicationService
             bool processDFE = false;
             bool processCF = false;
             bool processNFCE = false;
-            if (string.IsNullOrEmpty(dav.InvoiceDFEVenda.Id) && string.IsNullOrEmpty(dav.InvoiceCFVenda.Id) && string.IsNullOrEmpty(dav.InvoiceNFEDoacao.Id))
+            if (dav == null || (string.IsNullOrEmpty(dav.InvoiceDFEVenda.Id) && string.IsNullOrEmpty(dav.InvoiceCFVenda.Id) && string.IsNullOrEmpty(dav.InvoiceNFEDoacao.Id)))
             {
                 isMark = false;
             }
