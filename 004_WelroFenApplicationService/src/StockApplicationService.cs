@@ -116,11 +116,15 @@ namespace WelroFen.ApplicationService
                     // may still hold the previous item's rows.
                     DataRow drCodBar = dtCodBar.Rows.Count > 0 ? dtCodBar.Rows[0] : null;
 
+                    if (drCodBar == null && ((!string.IsNullOrEmpty(strStringBusca) && strStringBusca.ToUpper().Trim() == ".F.") || (strComposicaoSku.Equals("2") || strComposicaoSku.Equals("4"))))
+                    {
+                        continue;
+                    }
+
                     if (!string.IsNullOrEmpty(strSeparadorCor))
                     {
-                        // The color is changed here before the update call below, so
-                        // UpdateStockToSended receives the separator-adjusted color, not the raw
-                        // column value.
+                        // The color is changed here for the sku only; UpdateStockToSended below
+                        // receives the raw column value.
                         cor_produto = cor_produto.Trim().Replace(" ", strSeparadorCor);
                     }
 
@@ -156,7 +160,7 @@ namespace WelroFen.ApplicationService
                     // The returned task is not awaited, so the row is marked sent whether or not
                     // the post succeeds, and post errors do not reach this handler.
                     orderApplicationService.PostStock(codigoLoja, sku, estoque);
-                    stockRepository.UpdateStockToSended(produto, cor_produto, tamanho, dataHoraEnvio);
+                    stockRepository.UpdateStockToSended(produto, Convert.ToString(drEstoque["COR_PRODUTO"]), tamanho, dataHoraEnvio);
                 }
 
             }
