@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Utils = WelroFen.Repository.Utils;
 
 namespace WelroFen.ApplicationService.UtilApp
@@ -82,12 +83,9 @@ namespace WelroFen.ApplicationService.UtilApp
                     sql = sql.Replace("#DATABASENAME#", databaseName);
 
                     // GO is a batch separator for client tools, not T-SQL, so each batch is sent
-                    // on its own. Only a GO on its own line with CRLF on both sides splits; "GO"
-                    // at the very end of the file or after LF-only line breaks is left in the
-                    // text.
-                    string[] sqlSplitToString = { "\r\nGO\r\n", "\r\ngo\r\n", "\r\nGo\r\n" };
-
-                    var sqlSplited = sql.Split(sqlSplitToString, StringSplitOptions.RemoveEmptyEntries);
+                    // on its own. A GO alone on its line, in any letter case, splits, whether
+                    // the line breaks are CRLF or LF and also on the last line of the file.
+                    var sqlSplited = Regex.Split(sql, @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Where(s => s.Trim().Length > 0).ToArray();
 
                     // A failure stops the remaining batches of this file only. The file is still
                     // archived and deleted below, and the loop moves on to the next script.
@@ -120,7 +118,7 @@ namespace WelroFen.ApplicationService.UtilApp
                         stringBuilder.AppendLine("");
                         stringBuilder.AppendLine(string.Format("Script: {0}", arquivo));
                         stringBuilder.AppendLine("");
-                        stringBuilder.AppendLine(string.Format("SQL: {0}", sqlCommand.CommandText));
+                        stringBuilder.AppendLine(string.Format("SQL: {0}", sqlCommand == null ? "" : sqlCommand.CommandText));
                         stringBuilder.AppendLine("");
                         stringBuilder.AppendLine(string.Format("Error: {0}", ex.Message));
                         stringBuilder.AppendLine(string.Format("Error Datails: {0}", ex.InnerException == null ? "" : ex.InnerException.Message));

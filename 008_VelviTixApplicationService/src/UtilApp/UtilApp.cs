@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Configuration;
 using System.Data.Common;
 using System.Data;
@@ -66,12 +67,9 @@ namespace VelviTix.ApplicationService.UtilApp
                     var sqlText = File.ReadAllText(string.Format(@"{0}\{1}", currentDirectory, fileName));
                     sqlText = sqlText.Replace("#DATABASENAME#", databaseName);
 
-                    string[] strlines = new[] { "\r\nGO\r\n", "\r\ngo\r\n", "\r\nGo\r\n" };
-
-                    // Split only on GO standing alone between CRLF pairs; a GO at the very start
-                    // or end of the file, or with LF-only endings, stays in the text and is sent
-                    // to the server as part of a batch.
-                    string[] commands = sqlText.Split(strlines, StringSplitOptions.RemoveEmptyEntries);
+                    // Split on every GO alone on its line, in any letter case, with CRLF or LF
+                    // line breaks and also on the last line of the file.
+                    string[] commands = Regex.Split(sqlText, @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Where(s => s.Trim().Length > 0).ToArray();
 
                     try
                     {
