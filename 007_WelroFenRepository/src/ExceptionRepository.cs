@@ -106,8 +106,8 @@ namespace WelroFen.Repository
         }
 
         /// <summary>
-        /// Maps every row of the result into a ReturnException. Any failure is logged and the list
-        /// built so far is returned, so a bad row cuts the list short without telling the caller.
+        /// Maps every row of the result into a ReturnException. A row that fails to map is logged
+        /// and skipped; any other failure is logged and the list built so far is returned.
         /// </summary>
         public List<ReturnException> GetOMSReturns()
         {
@@ -129,38 +129,45 @@ namespace WelroFen.Repository
 
                 foreach (DataRow row in dataTable.Rows)
                 {
-                    // Parsing uses the current culture, so numbers and dates stored as text must
-                    // match the server culture; a DBNull becomes an empty string and makes Parse
-                    // throw. ID_EXCEPTION is cast directly and must be a non-null string.
-                    result.Add(new ReturnException()
+                    try
                     {
-                        ChannelID = row["channelId"].ToString().ToLower(),
-                        OrderID = row["orderId"].ToString(),
-                        ClientID = row["clientId"].ToString(),
-                        OperatorID = row["operatorId"].ToString(),
-                        FulfillmentID = row["fulfillmentId"].ToString(),
-                        LocationID = row["locationId"].ToString().Trim(),
-                        SKU = row["sku"].ToString(),
-                        Qty = int.Parse(row["quantity"].ToString()),
-                        RefundValue = double.Parse(row["refundValue"].ToString()),
-                        PlacedAt = DateTime.Parse(row["placedAt"].ToString()),
-                        SendToOMS = bool.Parse(row["PodeEnviarOms"].ToString()),
-                        QTDE_DEVOLVIDA = int.Parse(row["QTDE_DEVOLVIDA"].ToString()),
-                        QTDE_AVARIA = int.Parse(row["QTDE_AVARIA"].ToString()),
-                        QTDE_RECUSADA = int.Parse(row["QTDE_RECUSADA"].ToString()),
-                        QTDE_NAO_DEVOLVIDA = int.Parse(row["QTDE_NAO_DEVOLVIDA"].ToString()),
-                        ID_EXCEPTION = (string)row["ID_EXCEPTION"],
-                        INDICA_TREATMENT = bool.Parse(row["INDICA_DEVOLUCAO"].ToString()),
-                        QTDE_TOTAL = int.Parse(row["QTDE_TOTAL"].ToString()),
-                        TICKET = row["TICKET"].ToString(),
-                        FRETE = double.Parse(row["FRETE"].ToString()),
-                        FRETE_TOTAL_TREATMENT = double.Parse(row["FRETE_SAC"].ToString()),
-                        QTDE_VENDA = int.Parse(row["QTDE_VENDA"].ToString()),
-                        TERMINAL = row["TERMINAL"].ToString().Trim(),
-                        LANCAMENTO_CAIXA = row["LANCAMENTO_CAIXA"].ToString().Trim(),
-                        NOTA_AUTORIZADA = int.Parse(row["NOTA_AUTORIZADA"].ToString()),
-                        ID_RECORD = int.Parse(row["ID_RECORD"].ToString()),
-                    }); 
+                        // Parsing uses the current culture, so numbers and dates stored as text must
+                        // match the server culture; a DBNull becomes an empty string and makes Parse
+                        // throw. ID_EXCEPTION is cast directly and must be a non-null string.
+                        result.Add(new ReturnException()
+                        {
+                            ChannelID = row["channelId"].ToString().ToLower(),
+                            OrderID = row["orderId"].ToString(),
+                            ClientID = row["clientId"].ToString(),
+                            OperatorID = row["operatorId"].ToString(),
+                            FulfillmentID = row["fulfillmentId"].ToString(),
+                            LocationID = row["locationId"].ToString().Trim(),
+                            SKU = row["sku"].ToString(),
+                            Qty = int.Parse(row["quantity"].ToString()),
+                            RefundValue = double.Parse(row["refundValue"].ToString()),
+                            PlacedAt = DateTime.Parse(row["placedAt"].ToString()),
+                            SendToOMS = bool.Parse(row["PodeEnviarOms"].ToString()),
+                            QTDE_DEVOLVIDA = int.Parse(row["QTDE_DEVOLVIDA"].ToString()),
+                            QTDE_AVARIA = int.Parse(row["QTDE_AVARIA"].ToString()),
+                            QTDE_RECUSADA = int.Parse(row["QTDE_RECUSADA"].ToString()),
+                            QTDE_NAO_DEVOLVIDA = int.Parse(row["QTDE_NAO_DEVOLVIDA"].ToString()),
+                            ID_EXCEPTION = (string)row["ID_EXCEPTION"],
+                            INDICA_TREATMENT = bool.Parse(row["INDICA_DEVOLUCAO"].ToString()),
+                            QTDE_TOTAL = int.Parse(row["QTDE_TOTAL"].ToString()),
+                            TICKET = row["TICKET"].ToString(),
+                            FRETE = double.Parse(row["FRETE"].ToString()),
+                            FRETE_TOTAL_TREATMENT = double.Parse(row["FRETE_SAC"].ToString()),
+                            QTDE_VENDA = int.Parse(row["QTDE_VENDA"].ToString()),
+                            TERMINAL = row["TERMINAL"].ToString().Trim(),
+                            LANCAMENTO_CAIXA = row["LANCAMENTO_CAIXA"].ToString().Trim(),
+                            NOTA_AUTORIZADA = int.Parse(row["NOTA_AUTORIZADA"].ToString()),
+                            ID_RECORD = int.Parse(row["ID_RECORD"].ToString()),
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        new LogCustomException(2057, "ExceptionRepository.GetOMSReturns", 0, Utils.Envio.Upload, Utils.TipoEnvio.DADOS, Utils.TipoServico.BANCO, string.Empty, string.Empty, ex.StackTrace, "Erro ao consultar OMS_EXCEPTION_CHANGE_TRACKING. " + ex.Message);
+                    }
                 }
             }
             catch (Exception ex)

@@ -87,8 +87,8 @@ namespace WelroFen.Repository.SmartSales
         }
 
         /// <summary>
-        /// Parsing is all-or-nothing: one bad row logs error 2057 and ends the loop, and the rows
-        /// read before it are still returned.
+        /// A row that fails to parse logs error 2057 and is skipped; any other failure logs it and
+        /// the rows read before it are still returned.
         /// </summary>
         public List<ReturnException> GetOMSReturns()
         {
@@ -110,32 +110,39 @@ namespace WelroFen.Repository.SmartSales
                 }
                 foreach (DataRow row in dt.Rows)
                 {
-                    list.Add(new ReturnException
+                    try
                     {
-                        ChannelID = row["channelId"].ToString().ToLower(),
-                        OrderID = row["orderId"].ToString(),
-                        ClientID = row["clientId"].ToString(),
-                        OperatorID = row["operatorId"].ToString(),
-                        FulfillmentID = row["fulfillmentId"].ToString(),
-                        LocationID = row["locationId"].ToString().Trim(),
-                        SKU = row["sku"].ToString(),
-                        Qty = int.Parse(row["quantity"].ToString()),
-                        RefundValue = double.Parse(row["refundValue"].ToString()),
-                        PlacedAt = DateTime.Parse(row["placedAt"].ToString()),
-                        SendToOMS = Boolean.Parse(row["PodeEnviarOms"].ToString()),
-                        //Status Update
-                        QTDE_DEVOLVIDA = int.Parse(row["QTDE_DEVOLVIDA"].ToString()),
-                        QTDE_AVARIA = int.Parse(row["QTDE_AVARIA"].ToString()),
-                        QTDE_RECUSADA = int.Parse(row["QTDE_RECUSADA"].ToString()),
-                        QTDE_NAO_DEVOLVIDA = int.Parse(row["QTDE_NAO_DEVOLVIDA"].ToString()),
-                        ID_EXCEPTION = (string)row["ID_EXCEPTION"],
-                        INDICA_TREATMENT = bool.Parse(row["INDICA_DEVOLUCAO"].ToString()),                        
-                        QTDE_TOTAL = int.Parse(row["QTDE_TOTAL"].ToString()),
-                        TICKET = row["TICKET"].ToString(),
-                        FRETE=double.Parse(row["FRETE"].ToString()),
-                        FRETE_TOTAL_TREATMENT = double.Parse(row["FRETE_SAC"].ToString()),
-                        QTDE_VENDA = int.Parse(row["QTDE_VENDA"].ToString())
-                    });
+                        list.Add(new ReturnException
+                        {
+                            ChannelID = row["channelId"].ToString().ToLower(),
+                            OrderID = row["orderId"].ToString(),
+                            ClientID = row["clientId"].ToString(),
+                            OperatorID = row["operatorId"].ToString(),
+                            FulfillmentID = row["fulfillmentId"].ToString(),
+                            LocationID = row["locationId"].ToString().Trim(),
+                            SKU = row["sku"].ToString(),
+                            Qty = int.Parse(row["quantity"].ToString()),
+                            RefundValue = double.Parse(row["refundValue"].ToString()),
+                            PlacedAt = DateTime.Parse(row["placedAt"].ToString()),
+                            SendToOMS = Boolean.Parse(row["PodeEnviarOms"].ToString()),
+                            //Status Update
+                            QTDE_DEVOLVIDA = int.Parse(row["QTDE_DEVOLVIDA"].ToString()),
+                            QTDE_AVARIA = int.Parse(row["QTDE_AVARIA"].ToString()),
+                            QTDE_RECUSADA = int.Parse(row["QTDE_RECUSADA"].ToString()),
+                            QTDE_NAO_DEVOLVIDA = int.Parse(row["QTDE_NAO_DEVOLVIDA"].ToString()),
+                            ID_EXCEPTION = (string)row["ID_EXCEPTION"],
+                            INDICA_TREATMENT = bool.Parse(row["INDICA_DEVOLUCAO"].ToString()),                        
+                            QTDE_TOTAL = int.Parse(row["QTDE_TOTAL"].ToString()),
+                            TICKET = row["TICKET"].ToString(),
+                            FRETE=double.Parse(row["FRETE"].ToString()),
+                            FRETE_TOTAL_TREATMENT = double.Parse(row["FRETE_SAC"].ToString()),
+                            QTDE_VENDA = int.Parse(row["QTDE_VENDA"].ToString())
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        new LogCustomException(2057, "ExceptionRepository.GetOMSReturns", 0, Utils.Envio.Upload, Utils.TipoEnvio.DADOS, Utils.TipoServico.BANCO, string.Empty, string.Empty, ex.StackTrace, "Erro ao consultar OMS_EXCEPTION_CHANGE_TRACKING. " + ex.Message);
+                    }
                 }
             }
             catch (Exception ex)
