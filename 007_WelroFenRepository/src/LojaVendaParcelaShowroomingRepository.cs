@@ -27,6 +27,7 @@ namespace WelroFen.Repository
 
                 foreach (var payment in fulfillment.Order.Payments)
                 {
+                    loja_venda_parcelas = new LOJA_VENDA_PARCELA_SHOWROOMING();
                     loja_venda_parcelas.CODIGO_FILIAL = filial.COD_FILIAL;
                     loja_venda_parcelas.TERMINAL = "";
                     loja_venda_parcelas.LANCAMENTO_CAIXA = "";
@@ -50,8 +51,8 @@ namespace WelroFen.Repository
                     loja_venda_parcelas.CNPJ_PAG = payment.extensionAttributes.fisco.PaymentProcessor.Cnpj;
                     loja_venda_parcelas.DATA_HORA_PGTO = dateDb;
                     loja_venda_parcelas.LX_METODO_PGTO = null;
+                    list.Add(loja_venda_parcelas);
                 }
-                list.Add(loja_venda_parcelas);
             }
             catch (Exception ex)
             {
