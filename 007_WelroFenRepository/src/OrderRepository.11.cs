@@ -63,7 +63,7 @@ namespace WelroFen.Repository
             decimal totalPedidoRateado;
             {
                 decimal? totalPedido = 0.00M;
-                decimal? frete = jsonFulfilment.FRETE;
+                decimal? frete = jsonFulfilment.FRETE ?? 0;
                 bool FLAG_ENTREGA_FUTURA = false;
 
                 foreach (var fulfillment in newFulfillment.FulfillmentList)
@@ -116,7 +116,7 @@ namespace WelroFen.Repository
                                             // later rows leave it unchanged.
                                             if (lojaPedidoProduto.PRODUTO == null)
                                             {
-                                                LOJA_PEDIDO_PRODUTO produtoAux = produto.FirstOrDefault(x => x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() + separadorProduto + itemBarra.GRADE.Trim() == prod.Value.Sku && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
+                                                LOJA_PEDIDO_PRODUTO produtoAux = produto.FirstOrDefault(x => x.CODIGO_BARRA == itemBarra.CODIGO_BARRA && x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() + separadorProduto + itemBarra.GRADE.Trim() == prod.Value.Sku && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
                                                 // A miss stores an empty instance instead of null.
                                                 // This keeps the PRODUTO check above and the totals
                                                 // below working on a non-null object.
@@ -139,7 +139,7 @@ namespace WelroFen.Repository
                                             // the barcode table.
                                             if (lojaPedidoProduto.PRODUTO == null)
                                             {
-                                                LOJA_PEDIDO_PRODUTO produtoAux = produto.FirstOrDefault(x => x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() + itemBarra.GRADE.Trim() == prod.Value.Sku && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
+                                                LOJA_PEDIDO_PRODUTO produtoAux = produto.FirstOrDefault(x => x.CODIGO_BARRA == itemBarra.CODIGO_BARRA && x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() + itemBarra.GRADE.Trim() == prod.Value.Sku && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
                                                 lojaPedidoProduto = produtoAux != null ? produtoAux : new LOJA_PEDIDO_PRODUTO();
                                             }
                                         }
@@ -147,12 +147,13 @@ namespace WelroFen.Repository
                                 }
                             }
 
+                            if (lojaPedidoProduto == null) continue;
                             // Once any matched item is a future delivery, the flag stays set for
                             // the rest of the loop.
                             if (!FLAG_ENTREGA_FUTURA && lojaPedidoProduto.INDICA_ENTREGA_FUTURA) FLAG_ENTREGA_FUTURA = true;
                             // Adds net price times quantity. Unmatched SKUs under compositions "2"
-                            // and "4" contribute an empty product.
-                            totalPedido = totalPedido + ((lojaPedidoProduto.PRECO_LIQUIDO * lojaPedidoProduto.QTDE));
+                            // and "4" give an empty product, which adds nothing.
+                            totalPedido = totalPedido + ((lojaPedidoProduto.PRECO_LIQUIDO * lojaPedidoProduto.QTDE) ?? 0);
                         }
                     }
                 }
@@ -243,12 +244,12 @@ namespace WelroFen.Repository
                     // In that case this call is computing the final installment.
                     if (i + 1 == listLojaVendaParcelas.Count && payments.Count() + 1 == listLojaVendaParcelas.Count)
                     {
-                        if (TotalProduto != (totalPreUltimaParcela + totalPedidoRateado))
+                        if (TotalPedidoRateado != (totalPreUltimaParcela + totalPedidoRateado))
                         {
-                            // Residue between TotalProduto and the payments already recorded plus
+                            // Residue between TotalPedidoRateado and the payments already recorded plus
                             // this share. For example, 315.00 - (188.99 + 126.00) = 0.01, which is
                             // added here so the installments add up to the total.
-                            decimal valorAjuste = TotalProduto - (totalPreUltimaParcela + totalPedidoRateado);
+                            decimal valorAjuste = TotalPedidoRateado - (totalPreUltimaParcela + totalPedidoRateado);
                             totalPedidoRateado = totalPedidoRateado + valorAjuste;
                         }
                     }
