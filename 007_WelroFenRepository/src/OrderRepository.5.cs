@@ -94,14 +94,17 @@ namespace WelroFen.Repository
                 {
                     pedidoProdutos = lojaPedidoProdutoRepository.AjustaDiffPedido(fulfillment,pedidoProdutos,totalIxmeliaVendaLiquida,totalOutrasDespesas,totalDescontoItens);
 
-                    // Totals are rebuilt from the adjusted items. This pass has no bonus filter,
-                    // so every returned item counts.
+                    // Totals are rebuilt from the adjusted items, with the same bonus filter as
+                    // above.
                     totalDescontoItens = totalIxmeliaVendaLiquida = totalOutrasDespesas = 0;
                     foreach (LOJA_PEDIDO_PRODUTO pedidoProduto in pedidoProdutos)
                     {
-                        totalIxmeliaVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
-                        totalOutrasDespesas       += (decimal) pedidoProduto.OUTRAS_DESPESAS * (int) pedidoProduto.QTDE;
-                        totalDescontoItens        += (decimal) pedidoProduto.DESCONTO_ITEM * (int) pedidoProduto.QTDE;
+                        if(!msdDesconto || pedidoProduto.TIPO_BONIFICACAO != 1)
+                        {
+                            totalIxmeliaVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
+                            totalOutrasDespesas       += (decimal) pedidoProduto.OUTRAS_DESPESAS * (int) pedidoProduto.QTDE;
+                            totalDescontoItens        += (decimal) pedidoProduto.DESCONTO_ITEM * (int) pedidoProduto.QTDE;
+                        }
                     }
                 }
                 #endregion
@@ -113,9 +116,8 @@ namespace WelroFen.Repository
                 bool existeParcelamento = false;
                 foreach (Payment payment in fulfillment.Order.Payments)
                 {
-                    // The flag is overwritten on each pass, so only the last payment decides
-                    // whether fiscal installments are created.
-                    existeParcelamento = payment?.extensionAttributes?.fisco?.CardGroup.IdTermPag != null || payment.extensionAttributes.fisco.PaymentProcessor.Cnpj != null || payment.extensionAttributes.fisco.PaymentType != null;
+                    // The flag is set when any payment carries installment data.
+                    existeParcelamento = existeParcelamento || payment?.extensionAttributes?.fisco?.CardGroup?.IdTermPag != null || payment?.extensionAttributes?.fisco?.PaymentProcessor?.Cnpj != null || payment?.extensionAttributes?.fisco?.PaymentType != null;
                 }
 
                 if (existeParcelamento)
@@ -171,7 +173,8 @@ namespace WelroFen.Repository
 
                     #region Atualiza # SQL
                     // The four statements are built from pedido after its number is set, so they
-                    // target this order.
+                    // target this order. They run after the pending inserts are saved.
+                    _entities.SaveChanges();
                     ExecuteUpdateHash updateHash = UpdateLxHash(pedido);
                     _entities.Database.ExecuteSqlCommand(updateHash.UpdateLjTabelaPafLojaPedido);
                     _entities.Database.ExecuteSqlCommand(updateHash.UpdateLjTabelaPafLojaPedidoProduto);
@@ -195,12 +198,9 @@ namespace WelroFen.Repository
                 }
                 else
                 {
-                    // On a repeat, the stored order number is copied only for CONVENIO deliveries.
+                    // On a repeat, the stored order number is copied.
                     // The stored pre-sale sequence is always copied.
-                    if (pedido.TIPO_ENTREGA == LnMRE.CONVENIO)
-                    {
-                        pedido.PEDIDO = pedidoExistente.PEDIDO;
-                    }
+                    pedido.PEDIDO = pedidoExistente.PEDIDO;
 
                     pedido.SEQUENCIAL_PRE_VENDA = pedidoExistente.SEQUENCIAL_PRE_VENDA;
                 }
