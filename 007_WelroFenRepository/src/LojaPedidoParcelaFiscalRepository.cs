@@ -19,24 +19,25 @@ namespace WelroFen.Repository
             // rounded total falls back to the raw one in CreateDav.
             decimal valorPagamentos = fulfillment.Order.Payments.Sum(x => x.Amount ?? 0);
 
-            return fulfillment.Order.Payments.Select((payment, i) => new LOJA_PEDIDO_PARCELA_FISCAL
+            // Only payments with fiscal data become fiscal installments.
+            return fulfillment.Order.Payments.Where(payment => payment?.extensionAttributes?.fisco != null).Select((payment, i) => new LOJA_PEDIDO_PARCELA_FISCAL
             {
                 ID_ENTREGA_ORIGEM = fulfillment.Id,
                 ID_PEDIDO_ORIGEM = fulfillment.Order.Id,
                 CODIGO_FILIAL = codigoFilial,
-                TERMINAL = payment.extensionAttributes.fisco.CardGroup.IdTermPag,
+                TERMINAL = payment.extensionAttributes.fisco.CardGroup?.IdTermPag,
                 ORDEM_ENVIO = i + 1,
                 VALOR = valorPagamentos > 0 ? Math.Round((payment.Amount ?? 0) * valorTotal / valorPagamentos, 2) : payment.Amount ?? 0,
-                CNPJ_CREDENCIADORA = payment.extensionAttributes.fisco.CardGroup.IntermediaryCnpj,
-                AUTORIZACAO = payment.extensionAttributes.fisco.CardGroup.Authorization,
-                BANDEIRA = payment.extensionAttributes.fisco.CardGroup.Brand,
-                TIPO_INTEGRA = payment.extensionAttributes.fisco.CardGroup.IntegrationType,
+                CNPJ_CREDENCIADORA = payment.extensionAttributes.fisco.CardGroup?.IntermediaryCnpj,
+                AUTORIZACAO = payment.extensionAttributes.fisco.CardGroup?.Authorization,
+                BANDEIRA = payment.extensionAttributes.fisco.CardGroup?.Brand,
+                TIPO_INTEGRA = payment.extensionAttributes.fisco.CardGroup?.IntegrationType,
                 TIPO_PAGAMENTO = payment.extensionAttributes.fisco.PaymentType,
                 CODIGO_ADMINISTRADORA = payment.extensionAttributes.AdministratorCode,
                 DATA_HORA_PGTO = payment.extensionAttributes.TransactionDate,
-                CNPJ_BENEF = payment.extensionAttributes.fisco.CardGroup.BeneficiaryCnpj,
-                UF_PAG = payment.extensionAttributes.fisco.PaymentProcessor.Uf,
-                CNPJ_PAG = payment.extensionAttributes.fisco.PaymentProcessor.Cnpj
+                CNPJ_BENEF = payment.extensionAttributes.fisco.CardGroup?.BeneficiaryCnpj,
+                UF_PAG = payment.extensionAttributes.fisco.PaymentProcessor?.Uf,
+                CNPJ_PAG = payment.extensionAttributes.fisco.PaymentProcessor?.Cnpj
             }).ToList();
         }
 

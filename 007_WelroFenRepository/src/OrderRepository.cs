@@ -138,7 +138,7 @@ namespace WelroFen.Repository
                 )
                 {
                     // After the adjustment all three sums are recomputed from the returned lines.
-                    // Unlike the first pass, this loop does not skip bonus items.
+                    // Like the first pass, this loop skips bonus items when the store allows bonuses.
                     lojaPedidoProduto = lojaPedidoProdutoRepository.AjustaDiffPedido(fulfillment, lojaPedidoProduto, TotalProduto, TotalPedidoRateado, RateioDesconto);
                     RateioDesconto = 0;
                     // RateioDesconto is zeroed first so that this chained assignment also clears
@@ -146,6 +146,9 @@ namespace WelroFen.Repository
                     TotalProduto = TotalPedidoRateado = RateioDesconto;
                     foreach (var item in lojaPedidoProduto)
                     {
+                        if (permiteBonificacao && item.TIPO_BONIFICACAO == 1)
+                            continue;
+
                         TotalProduto = TotalProduto + (Convert.ToDecimal(item.PRECO_LIQUIDO) * Convert.ToDecimal(item.QTDE));
                         TotalPedidoRateado = TotalPedidoRateado + (Convert.ToDecimal(item.OUTRAS_DESPESAS) * Convert.ToDecimal(item.QTDE));
                         RateioDesconto = RateioDesconto + (Convert.ToDecimal(item.DESCONTO_ITEM) * Convert.ToDecimal(item.QTDE));
@@ -160,11 +163,9 @@ namespace WelroFen.Repository
 
                 foreach (var item in fulfillment.Order.Payments)
                 {
-                    // Only the last payment in the list decides pagtoFiscal, because each pass
-                    // overwrites the value. The && binds tighter than ||, so only the first test
-                    // is null-guarded; the other two read extensionAttributes.fisco directly and
-                    // throw on a payment without it.
-                    pagtoFiscal = item != null && item.extensionAttributes?.fisco?.CardGroup.IdTermPag != null || item.extensionAttributes.fisco.PaymentProcessor.Cnpj != null || item.extensionAttributes.fisco.PaymentType != null;
+                    // Any fiscal payment in the list sets pagtoFiscal, and every test is
+                    // null-guarded.
+                    pagtoFiscal = pagtoFiscal || (item != null && (item.extensionAttributes?.fisco?.CardGroup?.IdTermPag != null || item.extensionAttributes?.fisco?.PaymentProcessor?.Cnpj != null || item.extensionAttributes?.fisco?.PaymentType != null));
                 }
 
                 if (pagtoFiscal)
@@ -215,7 +216,9 @@ namespace WelroFen.Repository
                     }
 
                     // The hash statements run as raw SQL directly against the database, outside
-                    // the change tracker. They run before the pending inserts are saved.
+                    // the change tracker. They run after the pending inserts are saved.
+                    dataContext.SaveChanges();
+
                     executeUpdateHash = UpdateLxHash(lojaPedido);
 
                     dataContext.Database.ExecuteSqlCommand(executeUpdateHash.UpdateLjTabelaPafLojaPedido);
@@ -243,7 +246,10 @@ namespace WelroFen.Repository
 
                 }
                 else
+                {
+                    lojaPedido.PEDIDO = lojaPedidoCount.PEDIDO;
                     lojaPedido.SEQUENCIAL_PRE_VENDA = lojaPedidoCount.SEQUENCIAL_PRE_VENDA;
+                }
 
                 response.Id = fulfillment.Id;
                 response.ClientId = fulfillment.Order.ClientId;
