@@ -306,7 +306,7 @@ namespace WelroFen.Repository
                     {
                         if (usaVarias.VALOR_ATUAL.Equals("2"))
                         {
-                            var seq = context.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
+                            var seq = context.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES.Length).ThenByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
 
                             if (!string.IsNullOrEmpty(seq))
                             {
@@ -407,7 +407,7 @@ namespace WelroFen.Repository
                             // other non-empty value makes the tax ID itself the customer code.
                             if (usaVarias.VALOR_ATUAL.Equals("2"))
                             {
-                                var seq = context.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
+                                var seq = context.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES.Length).ThenByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
 
                                 if (!string.IsNullOrEmpty(seq))
                                 {
@@ -419,7 +419,7 @@ namespace WelroFen.Repository
                                 // A new code is the highest store sequence plus one, left-padded
                                 // to eight digits, then '/' and the branch code; a highest
                                 // sequence of "41" gives "00000042/" followed by the branch code.
-                                clienteVarejo.CODIGO_CLIENTE = valueChk.ToString().PadLeft(8, '0') + '/' + filial.CODIGO_FILIAL;
+                                clienteVarejo.CODIGO_CLIENTE = valueChk.ToString().PadLeft(8, '0') + '/' + codigoFilial;
                             }
                             else
                             {
@@ -684,9 +684,9 @@ namespace WelroFen.Repository
                         }
                         else
                         {
-                            // The new item number is the count of saved addresses plus one, so a
-                            // customer with 3 saved addresses gets item "4".
-                            clienteVarEndereco.ITEM_ENDERECO = (Convert.ToInt32(clienteVarEnderecoList.Count()) + 1).ToString();
+                            // The new item number is the highest saved item plus one, so a
+                            // customer with saved items 1 and 3 gets item "4".
+                            clienteVarEndereco.ITEM_ENDERECO = (clienteVarEnderecoList.Max(m => string.IsNullOrWhiteSpace(m.ITEM_ENDERECO) ? 0 : Convert.ToInt32(m.ITEM_ENDERECO)) + 1).ToString();
                         }
                         clienteVarEnderecoRepository.SaveClienteVarEnderecos(clienteVarEndereco);
 

@@ -269,7 +269,7 @@ namespace WelroFen.Repository.SmartSales
                     {
                         if (sql.VALOR_ATUAL.Equals("2"))
                         {
-                            var sequenciaClientes = db.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
+                            var sequenciaClientes = db.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES.Length).ThenByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
                             if (!string.IsNullOrEmpty(sequenciaClientes))
                             {
                                 sequenciaCliente = Convert.ToInt32(sequenciaClientes) + 1;
@@ -345,16 +345,15 @@ namespace WelroFen.Repository.SmartSales
                             // itself as the code.
                             if (sql.VALOR_ATUAL.Equals("2"))
                             {
-                                // Ordering is done on the string column, so the maximum is chosen
-                                // by text order, not by number.
-                                var sequenciaClientes = db.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
+                                // Ordering is done on the string column, first by length and then
+                                // by text, so the maximum is chosen by number.
+                                var sequenciaClientes = db.LOJAS_VAREJO.OrderByDescending(x => x.SEQUENCIA_CLIENTES.Length).ThenByDescending(x => x.SEQUENCIA_CLIENTES).FirstOrDefault().SEQUENCIA_CLIENTES;
                                 if (!string.IsNullOrEmpty(sequenciaClientes))
                                 {
                                     sequenciaCliente = Convert.ToInt32(sequenciaClientes) + 1;
                                 }
-                                // lojaVarejo is a freshly created entity here, so CODIGO_FILIAL
-                                // holds whatever its default is.
-                                cliente.CODIGO_CLIENTE = sequenciaCliente.ToString().PadLeft(8, '0') + '/' + lojaVarejo.CODIGO_FILIAL;
+                                // The store part is the codigoFilial passed in.
+                                cliente.CODIGO_CLIENTE = sequenciaCliente.ToString().PadLeft(8, '0') + '/' + codigoFilial;
                             }
                             else
                             {
@@ -378,8 +377,8 @@ namespace WelroFen.Repository.SmartSales
         }
         /// <summary>
         /// Same three-step search as GetCodigoClienteByCpf, but returns the entity. When
-        /// OMS_CLI_PARAM is empty, the object created above is not null, so the later steps are
-        /// skipped and an empty CLIENTES_VAREJO comes back.
+        /// OMS_CLI_PARAM is empty, the first step is skipped and the search continues with the
+        /// later steps.
         /// </summary>
         public CLIENTES_VAREJO GetClienteByCpfFilial(string cpf, string codigoFilial)
         {
@@ -397,7 +396,7 @@ namespace WelroFen.Repository.SmartSales
                         clienteByCpf = db.CLIENTES_VAREJO.Where(c => c.TIPO_VAREJO == omsCliParam && c.CPF_CGC == cpf && c.STATUS == 1).OrderByDescending(x => x.CADASTRAMENTO).FirstOrDefault();
                     }
                     
-                    if (clienteByCpf == null)
+                    if (clienteByCpf == null || string.IsNullOrEmpty(clienteByCpf.CODIGO_CLIENTE))
                     {
                         clienteByCpf = db.CLIENTES_VAREJO.Where(c => c.CPF_CGC == cpf && c.STATUS == 1).OrderByDescending(x => x.CADASTRAMENTO).FirstOrDefault();
                     }
@@ -490,6 +489,7 @@ namespace WelroFen.Repository.SmartSales
                     }
                 }
                 var LogCustom = new LogCustomException(1017, "SaveClient", 0, Envio.Download, TipoEnvio.DADOS, TipoServico.BANCO, errorMessages.ToString(), string.Empty, string.Empty, "seguintes erros de validação na entidade", "", "");
+                throw;
             }
             catch (Exception e)
             {
@@ -561,7 +561,7 @@ namespace WelroFen.Repository.SmartSales
                     if (!ret)
                     {
                         // Max works on the string values. A non-empty maximum leads to numbering
-                        // by count plus one, not by maximum plus one. Example: 3 stored addresses
+                        // by the highest numeric item plus one. Example: stored items 1 and 3
                         // give item "4".
                         if (string.IsNullOrEmpty(clienteEndereco.Max(m => m.ITEM_ENDERECO)))
                         {
@@ -569,7 +569,7 @@ namespace WelroFen.Repository.SmartSales
                         }
                         else
                         {
-                            entityClienteVarEnderecos.ITEM_ENDERECO = (Convert.ToInt32(clienteEndereco.Count()) + 1).ToString();
+                            entityClienteVarEnderecos.ITEM_ENDERECO = (clienteEndereco.Max(m => string.IsNullOrWhiteSpace(m.ITEM_ENDERECO) ? 0 : Convert.ToInt32(m.ITEM_ENDERECO)) + 1).ToString();
                         }
 
                         clienteVarEnderecosRepository.SaveClienteVarEnderecos(entityClienteVarEnderecos);
