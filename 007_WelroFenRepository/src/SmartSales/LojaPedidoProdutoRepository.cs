@@ -143,9 +143,9 @@ namespace WelroFen.Repository.SmartSales
 
             try
             {
-                // Takes the first item with the SKU; a SKU not in the list gives a null and
+                // Takes the last item with the SKU; a SKU not in the list gives a null and
                 // throws, which is logged and rethrown.
-                result = items.FirstOrDefault(x => x.Sku.sku == sku).Discount;
+                result = items.LastOrDefault(x => x.Sku.sku == sku).Discount;
             }
             catch (Exception e)
             {
