@@ -870,7 +870,8 @@ namespace WelroFen.Repository.SmartSales
 
             using (WelroFenDBEntities db = new WelroFenDBEntities())
             {
-                lstOmsPedido = db.W_OMS_PEDIDO.Where(p => p.PEDIDO.Equals(int.Parse(pedido)) && p.CODIGO_FILIAL == codigoFilial && p.SYS_CHANGE_VERSION <= changeVersion).ToList();
+                int numeroPedido = int.Parse(pedido);
+                lstOmsPedido = db.W_OMS_PEDIDO.Where(p => p.PEDIDO == numeroPedido && p.CODIGO_FILIAL == codigoFilial && p.SYS_CHANGE_VERSION <= changeVersion).ToList();
             }
 
             List<DAV> lstOmsPedidoESelecionado = new List<DAV>();
