@@ -34,7 +34,7 @@ namespace WelroFen.Repository.SmartSales
 
             decimal? totalRateio = 0;
             decimal? totalProduto = 0;
-            decimal? frete = jsonFulfilment.FRETE;
+            decimal? frete = jsonFulfilment.FRETE ?? 0;
             bool PedidoFuturo = false;
 
             foreach (var produtos in fulFillments)
@@ -79,7 +79,7 @@ namespace WelroFen.Repository.SmartSales
                                 // found, a fresh empty row keeps the loop searching.
                                 if (item2.CODIGO_BARRA == itemBarra.CODIGO_BARRA && itemProduto.PRODUTO == null)
                                 {
-                                    var itemProdutoReserva2 = produto.FirstOrDefault(x => x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() + separadorProduto + itemBarra.GRADE.Trim() == prod.SkuId && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
+                                    var itemProdutoReserva2 = produto.FirstOrDefault(x => x.CODIGO_BARRA == itemBarra.CODIGO_BARRA && x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() + separadorProduto + itemBarra.GRADE.Trim() == prod.SkuId && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
                                     itemProduto = itemProdutoReserva2 != null ? itemProdutoReserva2 : new LOJA_PEDIDO_PRODUTO();
                                 }                               
                                                              
@@ -94,7 +94,7 @@ namespace WelroFen.Repository.SmartSales
                             {
                                 if (item2.CODIGO_BARRA == itemBarra.CODIGO_BARRA && itemProduto.PRODUTO == null)
                                 {
-                                    var itemProdutoReserva2 = produto.FirstOrDefault(x => x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() +  itemBarra.GRADE.Trim() == prod.SkuId && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
+                                    var itemProdutoReserva2 = produto.FirstOrDefault(x => x.CODIGO_BARRA == itemBarra.CODIGO_BARRA && x.PRODUTO.Trim() + separadorProduto + x.COR_PRODUTO.Trim() +  itemBarra.GRADE.Trim() == prod.SkuId && x.SEQ_ENTREGA == jsonFulfilment.SEQ_ENTREGA);
                                     itemProduto = itemProdutoReserva2 != null ? itemProdutoReserva2 : new LOJA_PEDIDO_PRODUTO();
                                 }
 
@@ -104,12 +104,15 @@ namespace WelroFen.Repository.SmartSales
                   
 
 
+                    if (itemProduto == null)
+                        continue;
+
                     if (PedidoFuturo == false && itemProduto.INDICA_ENTREGA_FUTURA)
                         PedidoFuturo = true;
 
-                    // When no line matches, itemProduto can be null from FirstOrDefault, or it can
-                    // be an empty row whose null price and quantity make the running total null.
-                    totalProduto = totalProduto + (itemProduto.PRECO_LIQUIDO * itemProduto.QTDE);
+                    // When no line matches, a null itemProduto from FirstOrDefault is skipped, and
+                    // an empty row with null price and quantity adds nothing to the running total.
+                    totalProduto = totalProduto + (itemProduto.PRECO_LIQUIDO * itemProduto.QTDE ?? 0);
                 }
             }
 
@@ -188,14 +191,14 @@ namespace WelroFen.Repository.SmartSales
 
                     // On the last instalment, and only when exactly one instalment has no entry in
                     // payments, the value is adjusted so that the amounts already paid plus this
-                    // one equal TotalProduto. This absorbs rounding differences from the
-                    // proportional split. Example: TotalProduto 100, already paid 66.67, computed
+                    // one equal TotalPedidoRateado. This absorbs rounding differences from the
+                    // proportional split. Example: TotalPedidoRateado 100, already paid 66.67, computed
                     // 33.32, so 0.01 is added.
                     if ((index + 1) == listLojaVendaParcelas.Count && (payments.Count + 1) == listLojaVendaParcelas.Count)
                     {
-                        if (TotalProduto != (totalSepPay + totalValorFinal))
+                        if (TotalPedidoRateado != (totalSepPay + totalValorFinal))
                         {
-                            var calPag = TotalProduto - (totalSepPay + totalValorFinal);
+                            var calPag = TotalPedidoRateado - (totalSepPay + totalValorFinal);
 
                             totalValorFinal = totalValorFinal + calPag;
                         }
