@@ -147,15 +147,15 @@ namespace WelroFen.Repository.SmartSales
                     }
                     entities.LOJA_PEDIDO_PGTO.AddRange(pgtos);
 
-                    // These four SQL statements run immediately through ExecuteSqlCommand. The
-                    // added entities are only written by the SaveChanges call that follows.
+                    entities.SaveChanges();
+
+                    // These four SQL statements run immediately through ExecuteSqlCommand, after
+                    // the SaveChanges call above has written the added entities.
                     ExecuteUpdateHash executeUpdate = UpdateLxHash(pedido);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLjTabelaPafLojaPedido);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLjTabelaPafLojaPedidoProduto);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLojaPedidoHash);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLojaPedidoProdutoHash);
-
-                    entities.SaveChanges();
 
                     // The pre-sale number comes from ProcessarPedidos on the context's own
                     // connection. An empty or null result falls back to the store's DAV sequence.
@@ -173,9 +173,10 @@ namespace WelroFen.Repository.SmartSales
                 }
                 else
                 {
-                    // For a repeated order, only the pre-sale number is taken from the stored
-                    // order. PEDIDO keeps the value set when the order object was built.
+                    // For a repeated order, the stored order is used in place of the built one,
+                    // so its order number, pre-sale number and close flag are the ones used.
                     pedido.SEQUENCIAL_PRE_VENDA = lp_verificacao.SEQUENCIAL_PRE_VENDA;
+                    pedido = lp_verificacao;
                 }
 
                 dav.Id = order.OrderId;
@@ -288,13 +289,13 @@ namespace WelroFen.Repository.SmartSales
                     }
                     entities.LOJA_PEDIDO_PGTO.AddRange(pgtos);
 
+                    entities.SaveChanges();
+
                     ExecuteUpdateHash executeUpdate = UpdateLxHash(lP);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLjTabelaPafLojaPedido);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLjTabelaPafLojaPedidoProduto);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLojaPedidoHash);
                     entities.Database.ExecuteSqlCommand(executeUpdate.UpdateLojaPedidoProdutoHash);
-
-                    entities.SaveChanges();
 
                     // Unlike CreateDav, this total includes freight. For example, a total of
                     // 100.00 plus 15.00 freight sends 115.00.
@@ -309,14 +310,15 @@ namespace WelroFen.Repository.SmartSales
                 }
                 else
                 {
-                    // Only delivery type 3 takes the stored order number. For other types, PEDIDO
-                    // stays as it was built.
+                    // The stored order then replaces the built one, so every delivery type takes
+                    // the stored order number and the stored order is the one closed.
                     if (lP.TIPO_ENTREGA == 3)
                     {
                         lP.PEDIDO = pedido.PEDIDO;
                     }
                     
                     lP.SEQUENCIAL_PRE_VENDA = pedido.SEQUENCIAL_PRE_VENDA;
+                    lP = pedido;
                 }
 
                 // This runs for both new and repeated orders. Its errors are logged and swallowed,
