@@ -150,10 +150,10 @@ namespace VelviTix.ApplicationService
                                                 foreach (var item in fxOmsPedidoCreditoValue)
                                                 {
                                                     // A database null comes through as DBNull rather
-                                                    // than null, so these checks only cover a missing
-                                                    // reference.
-                                                    valorCreditoCancelado = item["VALOR_CREDITO"] == null ? 0 : Convert.ToDecimal(item["VALOR_CREDITO"].ToString());
-                                                    geraCreditoOms = item["GERA_CREDITO_OMS"] == null ? 0 : Convert.ToInt32(item["GERA_CREDITO_OMS"].ToString());
+                                                    // than null, so these checks cover both a missing
+                                                    // reference and DBNull.
+                                                    valorCreditoCancelado = item["VALOR_CREDITO"] == null || item["VALOR_CREDITO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["VALOR_CREDITO"].ToString());
+                                                    geraCreditoOms = item["GERA_CREDITO_OMS"] == null || item["GERA_CREDITO_OMS"] == DBNull.Value ? 0 : Convert.ToInt32(item["GERA_CREDITO_OMS"].ToString());
                                                 }
 
                                                 // A partial cancellation is posted only when some
