@@ -103,7 +103,7 @@ namespace VelviTix.ApplicationService.UtilApp
                         sbLog.AppendLine(string.Format("Script: {0}", fileName));
                         sbLog.AppendLine("");
                         // This is the batch that failed, since CommandText still holds it.
-                        sbLog.AppendLine(string.Format("SQL: {0}", myCommand.CommandText));
+                        sbLog.AppendLine(string.Format("SQL: {0}", myCommand == null ? "" : myCommand.CommandText));
                         sbLog.AppendLine("");
                         sbLog.AppendLine(string.Format("Error: {0}", ex.Message));
                         sbLog.AppendLine(string.Format("Error Datails: {0}", ex.InnerException == null ? "" : ex.InnerException.Message));
