@@ -128,6 +128,12 @@ namespace WelroFen.Tests
             Assert.Equal("qr-cancelamento", linhas[3].ConteudoImpressao);
             Assert.Equal(Receipts.ChaveSatCanc, linhas[6].ConteudoImpressao);
             Assert.Equal("qr-venda", linhas[7].ConteudoImpressao);
+
+            // Without the optional QR list the same receipt prints with empty QR codes.
+            var semQrCodes = new PrintedReceiptParseService().PreparaParaCancelamento(Receipts.Bytes(Receipts.SatCancelamento));
+            Assert.Equal(Receipts.Layout(linhas), Receipts.Layout(semQrCodes));
+            Assert.Equal("", semQrCodes[3].ConteudoImpressao);
+            Assert.Equal("", semQrCodes[7].ConteudoImpressao);
         }
     }
 

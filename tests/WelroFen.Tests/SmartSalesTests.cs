@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using VelviTix.ApplicationService;
 using VelviTix.Core.ViewModels.DAV;
@@ -8,6 +9,20 @@ namespace WelroFen.Tests
 {
     public class SmartSalesTests
     {
+        [Fact]
+        public void OrderItems_RepeatedSkuTakesPriceAndDiscountFromTheSameItem()
+        {
+            var itens = new List<VelviTix.Core.ViewModels.Order.Item>
+            {
+                new VelviTix.Core.ViewModels.Order.Item { Sku = new VelviTix.Core.ViewModels.Order.Sku { sku = "P1" }, Price = 100m, Discount = 10m },
+                new VelviTix.Core.ViewModels.Order.Item { Sku = new VelviTix.Core.ViewModels.Order.Sku { sku = "P1" }, Price = 100m, Discount = 30m },
+            };
+            var repositorio = new WelroFen.Repository.SmartSales.LojaPedidoProdutoRepository();
+
+            Assert.Equal(70m, repositorio.GetPriceProdutoWithDescont(itens, "P1"));
+            Assert.Equal(30m, repositorio.GetDescontProduto(itens, "P1"));
+        }
+
         [Fact]
         public void Download_FailureIsSwallowedAndSkipsTheRest()
         {
