@@ -70,14 +70,14 @@ namespace WelroFen.Repository
 
                 #region Calcula e Acerta Total PEDIDO
 
-                decimal totalIxmeliaVendaLiquida = 0, totalOutrasDespesas = 0,totalDescontoItens = 0;
+                decimal totalVendaLiquida = 0, totalOutrasDespesas = 0,totalDescontoItens = 0;
                 foreach (LOJA_PEDIDO_PRODUTO pedidoProduto in pedidoProdutos)
                 {
                     // When donations are allowed, items with TIPO_BONIFICACAO 1 are left out of
                     // every total.
                     if(!msdDesconto || pedidoProduto.TIPO_BONIFICACAO != 1)
                     {
-                        totalIxmeliaVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
+                        totalVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
                         totalOutrasDespesas       += (decimal) pedidoProduto.OUTRAS_DESPESAS * (int) pedidoProduto.QTDE;
                         totalDescontoItens        += (decimal) pedidoProduto.DESCONTO_ITEM * (int) pedidoProduto.QTDE;
                     }
@@ -90,18 +90,18 @@ namespace WelroFen.Repository
                 // Items are adjusted when net sales minus other expenses differ from the order
                 // total. They are also adjusted when other expenses are present but differ from
                 // the gift package amount.
-                if ((totalIxmeliaVendaLiquida - totalOutrasDespesas) != totalPedido || (totalOutrasDespesas > 0 && totalOutrasDespesas != fulfillment.Order.totals.giftPackageAmount))
+                if ((totalVendaLiquida - totalOutrasDespesas) != totalPedido || (totalOutrasDespesas > 0 && totalOutrasDespesas != fulfillment.Order.totals.giftPackageAmount))
                 {
-                    pedidoProdutos = lojaPedidoProdutoRepository.AjustaDiffPedido(fulfillment,pedidoProdutos,totalIxmeliaVendaLiquida,totalOutrasDespesas,totalDescontoItens);
+                    pedidoProdutos = lojaPedidoProdutoRepository.AjustaDiffPedido(fulfillment,pedidoProdutos,totalVendaLiquida,totalOutrasDespesas,totalDescontoItens);
 
                     // Totals are rebuilt from the adjusted items, with the same bonus filter as
                     // above.
-                    totalDescontoItens = totalIxmeliaVendaLiquida = totalOutrasDespesas = 0;
+                    totalDescontoItens = totalVendaLiquida = totalOutrasDespesas = 0;
                     foreach (LOJA_PEDIDO_PRODUTO pedidoProduto in pedidoProdutos)
                     {
                         if(!msdDesconto || pedidoProduto.TIPO_BONIFICACAO != 1)
                         {
-                            totalIxmeliaVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
+                            totalVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
                             totalOutrasDespesas       += (decimal) pedidoProduto.OUTRAS_DESPESAS * (int) pedidoProduto.QTDE;
                             totalDescontoItens        += (decimal) pedidoProduto.DESCONTO_ITEM * (int) pedidoProduto.QTDE;
                         }
@@ -109,8 +109,8 @@ namespace WelroFen.Repository
                 }
                 #endregion
 
-                pedido = lojaPedidoRepository.CreateObjectLojaPedidoShipFrom(fulfillment, cliente, totalIxmeliaVendaLiquida, totalOutrasDespesas, totalDescontoItens);
-                pedidoPagamento = lojaPedidoPgtoRepository.CreateLojaPedidoPgto(fulfillment, totalIxmeliaVendaLiquida);
+                pedido = lojaPedidoRepository.CreateObjectLojaPedidoShipFrom(fulfillment, cliente, totalVendaLiquida, totalOutrasDespesas, totalDescontoItens);
+                pedidoPagamento = lojaPedidoPgtoRepository.CreateLojaPedidoPgto(fulfillment, totalVendaLiquida);
 
 
                 bool existeParcelamento = false;
@@ -122,7 +122,7 @@ namespace WelroFen.Repository
 
                 if (existeParcelamento)
                 {
-                    pedidoParcelas = lojaPedidoParcelaFiscalRepository.CreateLojaPedidoParcelaFiscal(fulfillment, totalIxmeliaVendaLiquida);
+                    pedidoParcelas = lojaPedidoParcelaFiscalRepository.CreateLojaPedidoParcelaFiscal(fulfillment, totalVendaLiquida);
                 }
                
                 WelroFenDBEntities _entities = new WelroFenDBEntities();
