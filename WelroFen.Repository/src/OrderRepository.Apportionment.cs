@@ -210,7 +210,6 @@ namespace WelroFen.Repository
                 // delivery total.
                 parcelaTotal = listLojaVendaParcelas.Select(x => x.VALOR).Sum().Value;
 
-                decimal totalPreawsPayment = parcelaTotal;
 
                 if (payments.Count > 0)
                 {
@@ -237,7 +236,7 @@ namespace WelroFen.Repository
                         // Scales the delivery total by this installment's weight. For example, an
                         // installment of 200 out of 500 installments gives 0.4, and 0.4 * 315.00 =
                         // 126.00.
-                        totalPedidoRateado = decimal.Round(TotalPedidoRateadoAux * ((item.VALOR / totalPreawsPayment).Value), 2);
+                        totalPedidoRateado = decimal.Round(TotalPedidoRateadoAux * ((item.VALOR / parcelaTotal).Value), 2);
                     }
                     // The rounding residue is applied only on the last loop pass, and only when
                     // the payments already recorded number exactly one less than the installments.

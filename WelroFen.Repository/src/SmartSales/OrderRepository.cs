@@ -175,7 +175,6 @@ namespace WelroFen.Repository.SmartSales
                 {
                     // For a repeated order, the stored order is used in place of the built one,
                     // so its order number, pre-sale number and close flag are the ones used.
-                    pedido.SEQUENCIAL_PRE_VENDA = lp_verificacao.SEQUENCIAL_PRE_VENDA;
                     pedido = lp_verificacao;
                 }
 
@@ -312,12 +311,6 @@ namespace WelroFen.Repository.SmartSales
                 {
                     // The stored order then replaces the built one, so every delivery type takes
                     // the stored order number and the stored order is the one closed.
-                    if (lP.TIPO_ENTREGA == 3)
-                    {
-                        lP.PEDIDO = pedido.PEDIDO;
-                    }
-                    
-                    lP.SEQUENCIAL_PRE_VENDA = pedido.SEQUENCIAL_PRE_VENDA;
                     lP = pedido;
                 }
 
