@@ -500,7 +500,7 @@ namespace WelroFen.Repository
                 // A positive exchange value is added as an extra installment with TIPO_PGTO ">".
                 // This changes lstLojaVendaParcela.Count, which picks between item.VALOR and
                 // VlrPago below.
-                if ((objLojaVendaTotal.VALOR_TROCA != null ? (decimal)objLojaVendaTotal.VALOR_TROCA : (decimal)0) > 0)
+                if ((objLojaVendaTotal.VALOR_TROCA ?? 0) > 0)
                 {
                     lstLojaVendaParcela.Add(new LOJA_VENDA_PARCELAS
                     {

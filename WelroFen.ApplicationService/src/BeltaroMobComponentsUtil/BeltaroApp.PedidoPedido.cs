@@ -121,7 +121,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             {
                 EnviaStatusFalhaFat();
                 result.Resultado = false;
-                result.MensagemErro = ex.Message.ToString();
+                result.MensagemErro = ex.Message;
                 new LogCustomException(4003, "", 0, Envio.OMSPedidoOMS, TipoEnvio.FaturamentoAutomatico,
                                        TipoServico.PreparaVenda, "", "", ex.StackTrace, "Erro ao fazer Preparar pedidos OMS: " + ex.Message);
             }

@@ -42,11 +42,11 @@ namespace WelroFen.Repository.SmartSales
                         var produtoNfData = GetLxLjInfoProduto(produtoBarraData.CodBarra, util.DbGetFxParametroLojaValue("CODIGO_TAB_PRECO", filialData.COD_FILIAL, ""), filialData.COD_FILIAL);
 
                         lojaPedidoProduto.CODIGO_FILIAL_ORIGEM = filialData.COD_FILIAL;
-                        lojaPedidoProduto.PEDIDO = (int)1;
+                        lojaPedidoProduto.PEDIDO = 1;
                         // Item numbers start at 1 and rise only for kept items, e.g. items of
                         // quantity 2, 0 and 1 become items 1 and 2.
-                        lojaPedidoProduto.ITEM = (short)1 + ItemIndex;
-                        lojaPedidoProduto.ID_VENDEDOR = (short)0;
+                        lojaPedidoProduto.ITEM = 1 + ItemIndex;
+                        lojaPedidoProduto.ID_VENDEDOR = 0;
                         lojaPedidoProduto.CODIGO_BARRA = produtoBarraData.CodBarra;
                         lojaPedidoProduto.PRODUTO = produtoBarraData.Produto;
                         lojaPedidoProduto.COR_PRODUTO = produtoBarraData.Cor;
