@@ -86,16 +86,16 @@ namespace VelviTix.ApplicationService
 
         public bool SaveSmartSalesExceptionChangeTracking(ReturnException returnException, bool success = true)
         {
-            bool best = false;
+            bool saveSuccess = false;
             ExceptionChangeTrackingRepository exceptionChangeTracking = new ExceptionChangeTrackingRepository("");
             try
             {
                 if (returnException != null)
                 {
-                    best = exceptionChangeTracking.SaveChangeTracking(returnException, success);
+                    saveSuccess = exceptionChangeTracking.SaveChangeTracking(returnException, success);
                 }
 
-                return best;
+                return saveSuccess;
             }
             catch (Exception exception)
             {
@@ -105,7 +105,7 @@ namespace VelviTix.ApplicationService
 
         public bool SaveSmartSalesExceptionChangeTracking(List<ReturnException> returnException, bool success = true)
         {
-            bool best = false;
+            bool saveSuccess = false;
             ExceptionChangeTrackingRepository exceptionChangeTracking = new ExceptionChangeTrackingRepository("");
             try
             {
@@ -115,11 +115,11 @@ namespace VelviTix.ApplicationService
                     {
                         // Only the result of the last item is returned. An empty list returns
                         // false.
-                        best = exceptionChangeTracking.SaveChangeTracking(item, success);
+                        saveSuccess = exceptionChangeTracking.SaveChangeTracking(item, success);
                     }
 
                 }
-                return best;
+                return saveSuccess;
             }
             catch (Exception exception)
             {

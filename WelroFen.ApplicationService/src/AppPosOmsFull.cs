@@ -280,10 +280,10 @@ namespace WelroFen.ApplicationService
                                         List<DbDataRecord> credit = utilGeraCredito.DbGetFxOmsPedidoCreditoValue(util.GetCodigoNomeFilial().COD_FILIAL.Trim(), item.PEDIDO);
                                         valorCreditoGerado = 0;
                                         GeraCreditoOMS = 0;
-                                        foreach (var rote in credit)
+                                        foreach (var registroCredito in credit)
                                         {
-                                            valorCreditoGerado = rote["VALOR_CREDITO"] == null || rote["VALOR_CREDITO"] is DBNull ? 0:Convert.ToDecimal(rote["VALOR_CREDITO"].ToString());
-                                            GeraCreditoOMS = rote["GERA_CREDITO_OMS"] == null || rote["GERA_CREDITO_OMS"] is DBNull ? 0 : Convert.ToInt32(rote["GERA_CREDITO_OMS"].ToString());
+                                            valorCreditoGerado = registroCredito["VALOR_CREDITO"] == null || registroCredito["VALOR_CREDITO"] is DBNull ? 0:Convert.ToDecimal(registroCredito["VALOR_CREDITO"].ToString());
+                                            GeraCreditoOMS = registroCredito["GERA_CREDITO_OMS"] == null || registroCredito["GERA_CREDITO_OMS"] is DBNull ? 0 : Convert.ToInt32(registroCredito["GERA_CREDITO_OMS"].ToString());
                                         }
 
                                         // A partial cancellation is posted only when a credit

@@ -60,14 +60,14 @@ namespace WelroFen.ApplicationService
                 {
                     object[] paymentsFinal = new object[dav.Payments.Count];
 
-                    int xxx = 0;
+                    int indice = 0;
 
                     foreach (var pay in dav.Payments)
                     {
                         // Each payment's TransactionDate is formatted with a literal "Z" and no
                         // UTC conversion, unlike the order date. Whatever clock the stored value
                         // uses is sent as if it were UTC.
-                        paymentsFinal[xxx] = new
+                        paymentsFinal[indice] = new
                         {
                             paymentNumber = pay.PaymentNumber,
                             type = pay.Type,
@@ -91,7 +91,7 @@ namespace WelroFen.ApplicationService
                             methodType = pay.methodType
                         };
 
-                        xxx += 1;
+                        indice += 1;
                     }
 
                     objFinal = new
@@ -547,11 +547,11 @@ namespace WelroFen.ApplicationService
                     {
                         object[] paymentsFinal = new object[dav.Payments.Count];
 
-                        int xxx = 0;
+                        int indice = 0;
 
                         foreach (var pay in dav.Payments)
                         {
-                            paymentsFinal[xxx] = new
+                            paymentsFinal[indice] = new
                             {
                                 paymentNumber = pay.PaymentNumber,
                                 type = pay.Type,
@@ -575,7 +575,7 @@ namespace WelroFen.ApplicationService
                                 methodType = pay.methodType
                             };
 
-                            xxx += 1;
+                            indice += 1;
                         }
 
                         objFinal = new

@@ -143,12 +143,12 @@ namespace WelroFen.ApplicationService
                 Util util = new Util();
                 Credito credito = new Credito { clientId = dav.ClientId, channelId = dav.ChannelId, orderId = dav.OrderId, fulfillmentId = dav.Id, items = new List<Credito.Items>() };
 
-                foreach (DbDataRecord rote in util.DbGetFxOmsPedidoCreditoValue(util.GetCodigoNomeFilial().COD_FILIAL.Trim(), dav.PEDIDO))
+                foreach (DbDataRecord registroCredito in util.DbGetFxOmsPedidoCreditoValue(util.GetCodigoNomeFilial().COD_FILIAL.Trim(), dav.PEDIDO))
                 {
-                    credito.items.Add(new Credito.Items { sku = rote["SKU"].ToString().Trim(), quantity = rote["QTDE"] == null ? 0 : Convert.ToInt32(rote["QTDE"].ToString()) });
+                    credito.items.Add(new Credito.Items { sku = registroCredito["SKU"].ToString().Trim(), quantity = registroCredito["QTDE"] == null ? 0 : Convert.ToInt32(registroCredito["QTDE"].ToString()) });
                     if (geraCredito)
                     {
-                        credito.refund = new Credito.Refund { refundValue = rote["VALOR_CREDITO"] == null ? 0 : Convert.ToDecimal(rote["VALOR_CREDITO"].ToString()), refundType = "GIFTCARD" };
+                        credito.refund = new Credito.Refund { refundValue = registroCredito["VALOR_CREDITO"] == null ? 0 : Convert.ToDecimal(registroCredito["VALOR_CREDITO"].ToString()), refundType = "GIFTCARD" };
                     }
                 }
 

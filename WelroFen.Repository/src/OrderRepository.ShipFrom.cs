@@ -32,7 +32,7 @@ namespace WelroFen.Repository
             DAV dav = new DAV();
             // Only the exact value ".T." turns this on. Any other value, including different
             // casing, leaves it off.
-            bool msdDesconto = _util.DbGetFxParametroLojaValue("DOACAO_PERMITE",_util.GetCodigoNomeFilial().COD_FILIAL.Trim()) == ".T.";
+            bool permiteBonificacao = _util.DbGetFxParametroLojaValue("DOACAO_PERMITE",_util.GetCodigoNomeFilial().COD_FILIAL.Trim()) == ".T.";
             CLIENTES_VAREJO cliente                         = new CLIENTES_VAREJO();
             LOJA_PEDIDO pedido                              = null;
             LOJA_PEDIDO pedidoExistente                     = new LOJA_PEDIDO();
@@ -75,7 +75,7 @@ namespace WelroFen.Repository
                 {
                     // When donations are allowed, items with TIPO_BONIFICACAO 1 are left out of
                     // every total.
-                    if(!msdDesconto || pedidoProduto.TIPO_BONIFICACAO != 1)
+                    if(!permiteBonificacao || pedidoProduto.TIPO_BONIFICACAO != 1)
                     {
                         totalVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
                         totalOutrasDespesas       += (decimal) pedidoProduto.OUTRAS_DESPESAS * (int) pedidoProduto.QTDE;
@@ -99,7 +99,7 @@ namespace WelroFen.Repository
                     totalDescontoItens = totalVendaLiquida = totalOutrasDespesas = 0;
                     foreach (LOJA_PEDIDO_PRODUTO pedidoProduto in pedidoProdutos)
                     {
-                        if(!msdDesconto || pedidoProduto.TIPO_BONIFICACAO != 1)
+                        if(!permiteBonificacao || pedidoProduto.TIPO_BONIFICACAO != 1)
                         {
                             totalVendaLiquida += (decimal) pedidoProduto.PRECO_LIQUIDO * (int) pedidoProduto.QTDE;
                             totalOutrasDespesas       += (decimal) pedidoProduto.OUTRAS_DESPESAS * (int) pedidoProduto.QTDE;

@@ -51,12 +51,12 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                 {
                     // An empty array of ten slots for TEF receipts, since automatic orders carry
                     // none.
-                    string[] arraysa = new string[10];
+                    string[] comprovantesTef = new string[10];
                     var pedidos = new OrderRepository("").GetListOrderOMS(codigoFilial, terminal);
                     foreach (var item in pedidos)
                     {
                         _pedidoFat = item.PEDIDO;
-                        PreparaVenda(item.PEDIDO.ToString(), item.PEDIDO.ToString(), codigoFilial, "POS", arraysa,false, "",terminal);
+                        PreparaVenda(item.PEDIDO.ToString(), item.PEDIDO.ToString(), codigoFilial, "POS", comprovantesTef,false, "",terminal);
                         // A 5 s pause between orders. Each order also blocks for at least the 60 s
                         // sleep in GeraVendaLocal.
                         Thread.Sleep(tempoSuspensaoRequisicoes);

@@ -139,7 +139,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
                 string pro_nf_numero = (string)objMOBcmainMobiPOS.GetType().InvokeMember("pro_nf_numero", BindingFlags.GetProperty, null, objMOBcmainMobiPOS, null);
                 string pro_serie_nf = (string)objMOBcmainMobiPOS.GetType().InvokeMember("pro_serie_nf", BindingFlags.GetProperty, null, objMOBcmainMobiPOS, null);
-                string pro_mob_Mode_lo_Fiscal = (string)objMOBcmainMobiPOS.GetType().InvokeMember("pro_Mob_ModeloFiscal", BindingFlags.GetProperty, null, objMOBcmainMobiPOS, null);
+                string modeloFiscal = (string)objMOBcmainMobiPOS.GetType().InvokeMember("pro_Mob_ModeloFiscal", BindingFlags.GetProperty, null, objMOBcmainMobiPOS, null);
 
                 bool pro_contemdoacao = (bool)objMOBcmainMobiPOS.GetType().InvokeMember("pro_contemdoacao", BindingFlags.GetProperty, null, objMOBcmainMobiPOS, null);
 
@@ -149,7 +149,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
                 // The URLs are read only when the model is not "55"; for "55" they stay empty
                 // strings, and the NF-e path prints through printnfe.exe instead.
-                if (pro_mob_Mode_lo_Fiscal != "55")
+                if (modeloFiscal != "55")
                 {
                     pro_mob_urlDanfe = (string)objMOBcmainMobiPOS.GetType().InvokeMember("pro_mob_urlDanfe", BindingFlags.GetProperty, null, objMOBcmainMobiPOS, null);
                     pro_mob_urlEnvio = (string)objMOBcmainMobiPOS.GetType().InvokeMember("pro_mob_urlEnvio", BindingFlags.GetProperty, null, objMOBcmainMobiPOS, null);
@@ -173,7 +173,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                 objRetorno.pro_msg_error = pro_msg_error;
                 objRetorno.pro_mob_danfebase64 = pro_mob_danfebase64;
                 objRetorno.pro_ticket = pro_ticket;
-                objRetorno.pro_Mob_ModeloFiscal = pro_mob_Mode_lo_Fiscal;
+                objRetorno.pro_Mob_ModeloFiscal = modeloFiscal;
                 objRetorno.pro_DirectoryPOS = strDirPOS;
                 objRetorno.pro_nf_numero = pro_nf_numero;
                 objRetorno.pro_serie_nf = pro_serie_nf;

@@ -7,47 +7,47 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
     {
         public static string GetEnumDescription(string desc)
         {
-            string der = string.Empty;
+            string descricao = string.Empty;
             // Codes 6 to 9 and any unknown, empty or non-numeric value fall to the default and
             // print as "Outros", the same as "99".
             switch (desc)
             {
                 case "1":
-                    der = "Dinheiro";
+                    descricao = "Dinheiro";
                     break;
                 case "2":
-                    der = "Cheque";
+                    descricao = "Cheque";
                     break;
                 case "3":
-                    der = "Cartão de Crédito";
+                    descricao = "Cartão de Crédito";
                     break;
                 case "4":
-                    der = "Cartão de Débito";
+                    descricao = "Cartão de Débito";
                     break;
                 case "5":
-                    der = "Crédito Loja";
+                    descricao = "Crédito Loja";
                     break;
                 case "10":
-                    der = "Vale Alimentação";
+                    descricao = "Vale Alimentação";
                     break;
                 case "11":
-                    der = "Vale Refeição";
+                    descricao = "Vale Refeição";
                     break;
                 case "12":
-                    der = "Vale Presente";
+                    descricao = "Vale Presente";
                     break;
                 case "13":
-                    der = "Vale Combustível";
+                    descricao = "Vale Combustível";
                     break;
                 case "99":
-                    der = "Outros";
+                    descricao = "Outros";
                     break;
                 default:
-                    der = "Outros";
+                    descricao = "Outros";
                     break;
             }
 
-            return der;
+            return descricao;
         }
     }
 }

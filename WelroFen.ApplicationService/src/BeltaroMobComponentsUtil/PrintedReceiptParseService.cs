@@ -15,7 +15,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         /// Each Load* call replaces this document, so a shared instance cannot parse two receipts
         /// at the same time.
         /// </summary>
-        private XDocument _xlmResponse = null;
+        private XDocument _xmlResponse = null;
         String tipoDispositivo = String.Empty;
         private CultureInfo _culture = CultureInfo.CreateSpecificCulture("pt-BR");
 
@@ -49,7 +49,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             // elements would sit in the fiscal namespace, and the unqualified XPath paths used
             // throughout would match nothing.
             string xmlnsPattern = "(xmlns:?[^=]*=[\"][^\"]*[\"])";
-            _xlmResponse = XDocument.Parse(Regex.Replace(xml, xmlnsPattern,"", RegexOptions.IgnoreCase | RegexOptions.Multiline));
+            _xmlResponse = XDocument.Parse(Regex.Replace(xml, xmlnsPattern,"", RegexOptions.IgnoreCase | RegexOptions.Multiline));
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             xml = xml.Replace("\\", "");
             string xmlnsPattern = "(xmlns:?[^=]*=[\"][^\"]*[\"])";
 
-            _xlmResponse = XDocument.Parse(Regex.Replace(xml, xmlnsPattern, "", RegexOptions.IgnoreCase | RegexOptions.Multiline));
+            _xmlResponse = XDocument.Parse(Regex.Replace(xml, xmlnsPattern, "", RegexOptions.IgnoreCase | RegexOptions.Multiline));
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             string xml = System.Text.Encoding.UTF8.GetString(conteudo);
             string xmlnsPattern = "(xmlns:?[^=]*=[\"][^\"]*[\"])";
 
-            _xlmResponse = XDocument.Parse(Regex.Replace(xml, xmlnsPattern, "", RegexOptions.IgnoreCase | RegexOptions.Multiline));
+            _xmlResponse = XDocument.Parse(Regex.Replace(xml, xmlnsPattern, "", RegexOptions.IgnoreCase | RegexOptions.Multiline));
         }
 
         private List<String> GetHeaderCancSat()
@@ -84,7 +84,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
             List<string> linhas = new List<string>();
 
-            var emit = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/dest")
+            var emit = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/dest")
                         select new
                         {
                             cpfEmi = MaskUtil.CPF((string)x.XPathSelectElement("CPF")),
@@ -92,16 +92,16 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                             name = (string)x.XPathSelectElement("xNome")
                         }).FirstOrDefault();
 
-            var sat = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/ide")
+            var sat = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/ide")
                        select new
                        {
                            numSerieSat = (string)x.XPathSelectElement("nCFe")
                        }).FirstOrDefault();
 
-            var cupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/total")
+            var cupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/total")
                          select (decimal)x.XPathSelectElement("vCFe")).FirstOrDefault();
 
-            var totalDados = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/emit")
+            var totalDados = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/emit")
                               select new
                               {
                                   Name = (string)x.XPathSelectElement("xNome"),
@@ -110,7 +110,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                                   InscricaoEstudal = (string)x.XPathSelectElement("IE")
                               }).First();
 
-            var totalDadosEnd = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/emit/enderEmit")
+            var totalDadosEnd = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/emit/enderEmit")
                                  select new
                                  {
                                      Logradouro = (string)x.XPathSelectElement("xLgr"),
@@ -158,14 +158,14 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             List<string> linhas = new List<string>();
 
 
-            var bodyByEmit = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var bodyByEmit = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                               select new
                               {
                                   dataEmissao = (string)x.XPathSelectElement("dEmi"),
                                   horaEmissao = (string)x.XPathSelectElement("hEmi"),
                               }).FirstOrDefault();
 
-            var bodyByEmitCan = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/ide")
+            var bodyByEmitCan = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/ide")
                                  select new
                                  {
                                      dataEmissaoCan = (string)x.XPathSelectElement("dEmi"),
@@ -173,10 +173,10 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                                      numSerieSat = (string)x.XPathSelectElement("nserieSAT")
                                  }).FirstOrDefault();
 
-            var idCupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var idCupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                            select x.Attribute("Id").Value.Remove(0, 3)).First();
 
-            var cancelamentoCupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var cancelamentoCupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                                      select x.Attribute("chCanc").Value.Remove(0, 3)).FirstOrDefault();
 
             string dataEmi = bodyByEmit.dataEmissao + bodyByEmit.horaEmissao;
@@ -204,14 +204,14 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
             List<string> linhas = new List<string>();
 
-            var bodyByEmit = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var bodyByEmit = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                               select new
                               {
                                   dataEmissao = (string)x.XPathSelectElement("dEmi"),
                                   horaEmissao = (string)x.XPathSelectElement("hEmi"),
                               }).FirstOrDefault();
 
-            var bodyByEmitCan = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/ide")
+            var bodyByEmitCan = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/ide")
                                  select new
                                  {
                                      dataEmissaoCan = (string)x.XPathSelectElement("dEmi"),
@@ -219,10 +219,10 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                                      numSerieSat = (string)x.XPathSelectElement("nserieSAT")
                                  }).FirstOrDefault();
 
-            var idCupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var idCupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                            select x.Attribute("Id").Value.Remove(0, 3)).First();
 
-            var cancelamentoCupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var cancelamentoCupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                                      select x.Attribute("chCanc").Value.Remove(0, 3)).FirstOrDefault();
 
             string dataEmi = bodyByEmit.dataEmissao + bodyByEmit.horaEmissao;
@@ -353,7 +353,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
         private string GetCodigoBarraSat()
         {
-            return (from x in _xlmResponse.XPathSelectElements("CFe/infCFe")
+            return (from x in _xmlResponse.XPathSelectElements("CFe/infCFe")
                     select x.Attribute("Id").Value.Remove(0, 3)).First();
         }
 
@@ -416,10 +416,10 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         private List<string> GetCodigoBarraCancelamento()
         {
             List<string> listaCodigoBarras = new List<string>();
-            var cancelamentoCupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var cancelamentoCupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                                      select x.Attribute("chCanc").Value.Remove(0, 3)).FirstOrDefault();
 
-            var idCupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var idCupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                            select x.Attribute("Id").Value.Remove(0, 3)).FirstOrDefault();
 
             listaCodigoBarras.Insert(0, cancelamentoCupom);
@@ -431,7 +431,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         private string GetHeaderSat()
         {
             var header = new StringBuilder();
-            var emit = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/dest")
+            var emit = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/dest")
                         select new
                         {
                             cpfEmi = MaskUtil.CPF((string)x.XPathSelectElement("CPF")),
@@ -439,13 +439,13 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                             name = (string)x.XPathSelectElement("xNome")
                         }).FirstOrDefault();
 
-            var sat = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/ide")
+            var sat = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/ide")
                        select new
                        {
                            numSerieSat = (string)x.XPathSelectElement("nCFe")
                        }).FirstOrDefault();
 
-            var totalDados = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/emit")
+            var totalDados = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/emit")
                               select new
                               {
                                   Name = (string)x.XPathSelectElement("xNome"),
@@ -454,7 +454,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                                   InscricaoEstudal = (string)x.XPathSelectElement("IE")
                               }).First();
 
-            var totalDadosEnd = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/emit/enderEmit")
+            var totalDadosEnd = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/emit/enderEmit")
                                  select new
                                  {
                                      Logradouro = (string)x.XPathSelectElement("xLgr"),
@@ -511,7 +511,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             var body = new StringBuilder();
             //---------Formas de Pagamento---------//
 
-            var paymentSummary = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/pgto/MP")
+            var paymentSummary = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/pgto/MP")
                                   select new
                                   {
                                       // cMP is read as an int and rendered through its enum
@@ -530,7 +530,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                 MaskUtil.SetLine(body, string.Format("{0}{1}", type, value));
             }
 
-            var valorTroco = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/pgto")
+            var valorTroco = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/pgto")
                               select new
                               {
                                   ValorTroco = (decimal)x.XPathSelectElement("vTroco"),
@@ -544,7 +544,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                 MaskUtil.SetLine(body, string.Format("{0}{1}", "Troco".PadRight(padRight, ' '), valorTroco.ValorTroco.ToString("F", _culture).Trim().PadLeft(padLeft, ' ')));
             }
 
-            var informacoesFiscaisObsFisco = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/obsFisco")
+            var informacoesFiscaisObsFisco = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/obsFisco")
                                               select new
                                               {
                                                   campo = (string)x.Attribute("xCampo"),
@@ -590,7 +590,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             StringBuilder prodBuilder = new StringBuilder(2);
 
             //---------Produtos---------//
-            var prod = from x in _xlmResponse.XPathSelectElements("CFe/infCFe/det/prod")
+            var prod = from x in _xmlResponse.XPathSelectElements("CFe/infCFe/det/prod")
                        select new
                        {
                            Unit = (string)x.XPathSelectElement("uCom"),
@@ -674,21 +674,21 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             // Contingency is detected only by a non-empty ide/xJust. First() throws when the
             // document has no nfeProc/NFe/infNFe/ide, so this must only run after LoadNFCE with an
             // NFC-e document.
-            return !string.IsNullOrEmpty((from infNFe in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/ide")
+            return !string.IsNullOrEmpty((from infNFe in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/ide")
                                           select (string)infNFe.XPathSelectElement("xJust")).First());
         }
 
         private List<string> GetHeader()
         {
             List<string> header = new List<string>();
-            var total = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/emit")
+            var total = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/emit")
                          select new
                          {
                              Name = (string)x.XPathSelectElement("xNome"),
                              CNPJ = "CNPJ " + MaskUtil.CNPJ(((string)x.XPathSelectElement("CNPJ"))),
                          }).First();
 
-            var totalDadosEnd = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/emit/enderEmit")
+            var totalDadosEnd = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/emit/enderEmit")
                                  select new
                                  {
                                      State = (string)x.XPathSelectElement("UF"),
@@ -721,7 +721,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             StringBuilder prodBuilder = new StringBuilder();
             MaskUtil.SetLine(prodBuilder, lbl);
 
-            var productNf = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/det/prod")
+            var productNf = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/det/prod")
                              select new
                              {
                                  Unit = (string)x.XPathSelectElement("uCom"),
@@ -793,14 +793,14 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         {
             var body = new StringBuilder();
             //---------Formas de Pagamento---------//
-            var statusNfe = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/pag/detPag")
+            var statusNfe = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/pag/detPag")
                              select new
                              {
                                  Value = (decimal)x.XPathSelectElement("vPag"),
                                  Type = EnumUtil.GetEnumDescription(((int)x.XPathSelectElement("tPag")).ToString())
                              }).ToList();
 
-            var valorTroco = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/pag")
+            var valorTroco = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/pag")
                               select new
                               {
                                   ValorTroco = (decimal?)x.XPathSelectElement("vTroco"),
@@ -846,14 +846,14 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         private string GetFooter(bool segundaVia = false)
         {
             var footer = new StringBuilder();
-            var totalDados = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe")
+            var totalDados = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe")
                               select new
                               {
                                   Cpf = MaskUtil.CPF((string)x.XPathSelectElement("dest/CPF")),
                                   Cnpj = MaskUtil.CNPJ((string)x.XPathSelectElement("dest/CNPJ")),
                               }).First();
 
-            var ide = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/ide")
+            var ide = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/ide")
                        select new
                        {
                            Serie = (string)x.XPathSelectElement("serie"),
@@ -862,10 +862,10 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                            TipoAmbiente = ((int)x.XPathSelectElement("tpAmb"))
                        }).First();
 
-            var qrCode = (from infNFeSupl in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFeSupl")
+            var qrCode = (from infNFeSupl in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFeSupl")
                           select (string)infNFeSupl.XPathSelectElement("urlChave")).FirstOrDefault();
 
-            var keyNumber = (from infNFe in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe")
+            var keyNumber = (from infNFe in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe")
                              select infNFe.Attribute("Id").Value.Remove(0, 3)).First();
 
             MaskUtil.SetLine(footer, "Consulte pela Chave de Acesso em");
@@ -915,7 +915,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             }
             else
             {
-                var protNfe = (from x in _xlmResponse.XPathSelectElements("nfeProc/protNFe/infProt")
+                var protNfe = (from x in _xmlResponse.XPathSelectElements("nfeProc/protNFe/infProt")
                                select new
                                {
                                    proNumber = (string)x.XPathSelectElement("chNFe"),
@@ -941,7 +941,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         {
             List<string> listaInfFiscais = new List<string>();
 
-            var infFiscais = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFe/infAdic")
+            var infFiscais = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFe/infAdic")
                               select (string)x.XPathSelectElement("infCpl")).FirstOrDefault();
 
             if (!string.IsNullOrEmpty(infFiscais) && infFiscais.Length > 5)
@@ -964,7 +964,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         {
             List<string> msgInteresse = new List<string>();
 
-            var codRetorno = (from x in _xlmResponse.XPathSelectElements("nfeProc/protNFe/infProt")
+            var codRetorno = (from x in _xmlResponse.XPathSelectElements("nfeProc/protNFe/infProt")
                               select new
                               {
                                   Status = (int?)x.XPathSelectElement("cMsg"),
@@ -994,7 +994,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         {
             List<string> linhas = new List<string>();
 
-            var remetentes = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/ide")
+            var remetentes = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/ide")
                               select new
                               {
                                   numSerieSat = (string)x.XPathSelectElement("nserieSAT"),
@@ -1002,7 +1002,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                                   horaEmissao = (string)x.XPathSelectElement("hEmi")
                               }).FirstOrDefault();
 
-            var idCupom = (from x in _xlmResponse.XPathSelectElements("CFe/infCFe")
+            var idCupom = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe")
                            select x.Attribute("Id").Value.Remove(0, 3)).First();
 
             string dataEmi = remetentes.dataEmissao + remetentes.horaEmissao;
@@ -1030,7 +1030,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         {
             string qrCode = string.Empty;
 
-            var qrCodeText = (from x in _xlmResponse.XPathSelectElements("nfeProc/NFe/infNFeSupl")
+            var qrCodeText = (from x in _xmlResponse.XPathSelectElements("nfeProc/NFe/infNFeSupl")
                               select new Uri((string)x.XPathSelectElement("qrCode"))).FirstOrDefault();
 
             if (qrCodeText != null)
@@ -1043,7 +1043,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
         private string GetFiscalSat()
         {
-            return (from x in _xlmResponse.XPathSelectElements("CFe/infCFe/infAdic")
+            return (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/infAdic")
                     select (string)x.XPathSelectElement("infCpl")).FirstOrDefault();
         }
 
@@ -1051,17 +1051,17 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         {
             List<string> linhas = new List<string>();
 
-            var remetentes = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var remetentes = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                               select new
                               {
                                   dataEmissao = (string)x.XPathSelectElement("dEmi"),
                                   horaEmissao = (string)x.XPathSelectElement("hEmi"),
                               }).FirstOrDefault();
 
-            var idCupom = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe")
+            var idCupom = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe")
                            select x.Attribute("Id").Value.Remove(0, 3)).First();
 
-            var remetentesCanc = (from x in _xlmResponse.XPathSelectElements("CFeCanc/infCFe/ide")
+            var remetentesCanc = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/ide")
                                   select new
                                   {
                                       dataEmissaoCan = (string)x.XPathSelectElement("dEmi"),

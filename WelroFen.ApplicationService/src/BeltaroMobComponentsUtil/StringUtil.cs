@@ -85,13 +85,13 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         {
             var linha = new List<string>();
             // Description lines hold up to 30 characters to fit beside the 8-column code.
-            string[] clsPrdexito = descProduto.Trim().Wrap(30);
-            for (int i = 0; i < clsPrdexito.Length; i++)
+            string[] linhasDescricao = descProduto.Trim().Wrap(30);
+            for (int i = 0; i < linhasDescricao.Length; i++)
             {
                 if (i == 0)
-                    linha.Add(string.Format("{0, -8} {1, -30}", codigo.Trim(), clsPrdexito[i].Trim()).Trim());
+                    linha.Add(string.Format("{0, -8} {1, -30}", codigo.Trim(), linhasDescricao[i].Trim()).Trim());
                 else
-                    linha.Add(string.Format("{0, 8} {1, -30}", "", clsPrdexito[i].Trim()));
+                    linha.Add(string.Format("{0, 8} {1, -30}", "", linhasDescricao[i].Trim()));
             }
             // Quantity ends at column 18 and each value takes 10 columns; the :C format does not
             // apply to string arguments.
