@@ -145,10 +145,10 @@ namespace WelroFen.ApplicationService
 
                 foreach (DbDataRecord registroCredito in util.DbGetFxOmsPedidoCreditoValue(util.GetCodigoNomeFilial().COD_FILIAL.Trim(), dav.PEDIDO))
                 {
-                    credito.items.Add(new Credito.Items { sku = registroCredito["SKU"].ToString().Trim(), quantity = registroCredito["QTDE"] == null ? 0 : Convert.ToInt32(registroCredito["QTDE"].ToString()) });
+                    credito.items.Add(new Credito.Items { sku = registroCredito["SKU"].ToString().Trim(), quantity = registroCredito["QTDE"] == null || registroCredito["QTDE"] is DBNull ? 0 : Convert.ToInt32(registroCredito["QTDE"].ToString()) });
                     if (geraCredito)
                     {
-                        credito.refund = new Credito.Refund { refundValue = registroCredito["VALOR_CREDITO"] == null ? 0 : Convert.ToDecimal(registroCredito["VALOR_CREDITO"].ToString()), refundType = "GIFTCARD" };
+                        credito.refund = new Credito.Refund { refundValue = registroCredito["VALOR_CREDITO"] == null || registroCredito["VALOR_CREDITO"] is DBNull ? 0 : Convert.ToDecimal(registroCredito["VALOR_CREDITO"].ToString()), refundType = "GIFTCARD" };
                     }
                 }
 
