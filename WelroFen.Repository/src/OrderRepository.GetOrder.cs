@@ -171,32 +171,32 @@ namespace WelroFen.Repository
                 var VlrTotalPagar = VlrTotalProdutos + VlrFrete - VlrPago;
                 VlrTotalPagar = VlrTotalPagar < 0 ? 0 : VlrTotalPagar;
 
-                var nome = "";
                 var sobrenome = "";
+                var primeiroNome = "";
                 var nomeCompleto = "";
 
                 // A name with no space goes entirely to FirstName and LastName is left empty.
-                // Otherwise the first word goes to FirstName (held in sobrenome) and all remaining
-                // words, joined by spaces, go to LastName (held in nome). Example: "Ana Maria
+                // Otherwise the first word goes to FirstName (held in primeiroNome) and all remaining
+                // words, joined by spaces, go to LastName (held in sobrenome). Example: "Ana Maria
                 // Souza" gives FirstName "Ana" and LastName "Maria Souza".
                 if (objCliente.CLIENTE_VAREJO.Trim().IndexOf(" ") < 0)
                 {
-                    sobrenome = objCliente.CLIENTE_VAREJO.Trim();
-                    nome = "";
+                    primeiroNome = objCliente.CLIENTE_VAREJO.Trim();
+                    sobrenome = "";
                 }
                 else
                 {
                     nomeCompleto = objCliente.CLIENTE_VAREJO.Trim();
-                    sobrenome = nomeCompleto.Split(' ').First();
-                    nome = nomeCompleto.Split(' ').Last();
+                    primeiroNome = nomeCompleto.Split(' ').First();
+                    sobrenome = nomeCompleto.Split(' ').Last();
                     string[] arrNome = nomeCompleto.Split(' ');
                     string pnome = arrNome.First();
                     // This overwrites the Last() value assigned a few lines above, so only the
                     // multi-word remainder is kept.
-                    nome = string.Join(" ", arrNome.Skip(1));
+                    sobrenome = string.Join(" ", arrNome.Skip(1));
                 }
-                order.Customer.FirstName = sobrenome.Trim();
-                order.Customer.LastName = nome.Trim();
+                order.Customer.FirstName = primeiroNome.Trim();
+                order.Customer.LastName = sobrenome.Trim();
                 order.Discount = VlrDesconto;
                 order.Customer.Id = objPedido.CODIGO_CLIENTE; //CUSTOMER_ID
                 // The total is set here only for a single delivery. With more than one delivery it
@@ -250,8 +250,8 @@ namespace WelroFen.Repository
                 order.Customer.Addresses.Billing.City = objCliente.CIDADE.Trim();
                 order.Customer.Addresses.Billing.Country = (String.IsNullOrEmpty(objCliente.PAIS.Trim()) ? "BRASIL" : objCliente.PAIS.Trim());
                 order.Customer.Addresses.Billing.Description = objCliente.CLIENTE_VAREJO != null ? objCliente.CLIENTE_VAREJO.Trim() : "";
-                order.Customer.Addresses.Billing.FirstName = sobrenome.Trim();
-                order.Customer.Addresses.Billing.LastName = nome.Trim();
+                order.Customer.Addresses.Billing.FirstName = primeiroNome.Trim();
+                order.Customer.Addresses.Billing.LastName = sobrenome.Trim();
                 order.Customer.Addresses.Billing.Neighbourhood = String.IsNullOrEmpty(objCliente.BAIRRO) ? "" :
                     objCliente.BAIRRO.Length > 60 ? objCliente.BAIRRO.Substring(0, 60) : objCliente.BAIRRO;
                 order.Customer.Addresses.Billing.Number = objCliente.NUMERO != null ? objCliente.NUMERO.Trim() : "";
@@ -396,8 +396,8 @@ namespace WelroFen.Repository
                     order.BillingAddress.City = addressClient.CIDADE.Trim();
                     order.BillingAddress.Country = addressClient.PAIS.Trim();
                     order.BillingAddress.Description = objCliente.CLIENTE_VAREJO != null ? objCliente.CLIENTE_VAREJO.Trim() : "";
-                    order.BillingAddress.FirstName = sobrenome.Trim();
-                    order.BillingAddress.LastName = nome.Trim();
+                    order.BillingAddress.FirstName = primeiroNome.Trim();
+                    order.BillingAddress.LastName = sobrenome.Trim();
                     order.BillingAddress.Neighbourhood = addressClient.BAIRRO.Trim().Length > 60 ? addressClient.BAIRRO.Trim().Substring(0, 60) : addressClient.BAIRRO.Trim();
                     order.BillingAddress.State = addressClient.UF.Trim();
                     order.BillingAddress.Status = "ACTIVE";
@@ -446,8 +446,8 @@ namespace WelroFen.Repository
                     order.BillingAddress.City = objCliente.CIDADE.Trim();
                     order.BillingAddress.Country = objCliente.PAIS.Trim();
                     order.BillingAddress.Description = objCliente.CLIENTE_VAREJO != null ? objCliente.CLIENTE_VAREJO.Trim() : "";
-                    order.BillingAddress.FirstName = sobrenome.Trim();
-                    order.BillingAddress.LastName = nome.Trim();
+                    order.BillingAddress.FirstName = primeiroNome.Trim();
+                    order.BillingAddress.LastName = sobrenome.Trim();
                     order.BillingAddress.Neighbourhood = objCliente.BAIRRO.Trim().Length > 60 ? objCliente.BAIRRO.Trim().Substring(0, 60) : objCliente.BAIRRO.Trim();
                     order.BillingAddress.Number = objCliente.NUMERO != null ? objCliente.NUMERO.Trim() : "";
                     order.BillingAddress.State = objCliente.UF.Trim();
@@ -1053,8 +1053,8 @@ namespace WelroFen.Repository
                             item.Shipment.Address.City = addressClient.CIDADE.Trim();
                             item.Shipment.Address.Country = addressClient.PAIS.Trim();
                             item.Shipment.Address.Description = objCliente.CLIENTE_VAREJO != null ? objCliente.CLIENTE_VAREJO.Trim() : "";
-                            item.Shipment.Address.FirstName = sobrenome.Trim();
-                            item.Shipment.Address.LastName = nome.Trim();
+                            item.Shipment.Address.FirstName = primeiroNome.Trim();
+                            item.Shipment.Address.LastName = sobrenome.Trim();
                             item.Shipment.Address.Neighbourhood = addressClient.BAIRRO.Length > 60 ? addressClient.BAIRRO.Substring(0, 60) : addressClient.BAIRRO;
                             item.Shipment.Address.Number = numero;
                             item.Shipment.Address.State = addressClient.UF.Trim();
@@ -1121,8 +1121,8 @@ namespace WelroFen.Repository
                             item.Shipment.Address.City = objCliente.CIDADE.Trim();
                             item.Shipment.Address.Country = String.IsNullOrEmpty(objCliente.PAIS) ? "BRASIL" : objCliente.PAIS.Trim();
                             item.Shipment.Address.Description = objCliente.CLIENTE_VAREJO != null ? objCliente.CLIENTE_VAREJO.Trim() : "";
-                            item.Shipment.Address.FirstName = sobrenome.Trim();
-                            item.Shipment.Address.LastName = nome.Trim();
+                            item.Shipment.Address.FirstName = primeiroNome.Trim();
+                            item.Shipment.Address.LastName = sobrenome.Trim();
                             item.Shipment.Address.Neighbourhood = objCliente.BAIRRO.Trim().Length > 60 ? objCliente.BAIRRO.Trim().Substring(0, 60) : objCliente.BAIRRO.Trim();
                             // A missing number defaults to "0" here, but to an empty string in the
                             // billing addresses.
