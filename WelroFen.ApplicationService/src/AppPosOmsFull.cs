@@ -397,7 +397,7 @@ namespace WelroFen.ApplicationService
             TipoServico tipoServico = TipoServico.PEDIDOS_PENDENTES;
             FulFillmentList fulfillmentList = null;
             List<PendingDAV> pendingDav = null;
-            string linkMidia = string.Empty;
+            string identificacaoProcesso = string.Empty;
             int totalReccord = 0;
 
             try
@@ -407,7 +407,7 @@ namespace WelroFen.ApplicationService
                 // Scripts run before reading orders so the database is ready for the steps below.
                 ut.ExecutaScriptSQL(diretorio, locationExe);
 
-                linkMidia = string.Format("Download: {0} - {1}", codigoLojaOMS, diretorio);
+                identificacaoProcesso = string.Format("Download: {0} - {1}", codigoLojaOMS, diretorio);
 
                 orderApp = new OrderApplicationService();
 
@@ -452,7 +452,7 @@ namespace WelroFen.ApplicationService
             }
             catch (Exception ex)
             {
-                new LogCustomException(1001, linkMidia, 0, envio, tipoEnvio, tipoServico, string.Empty, string.Empty, ex.StackTrace, "Download dos fullfilments: " + ex.Message, "", "");
+                new LogCustomException(1001, identificacaoProcesso, 0, envio, tipoEnvio, tipoServico, string.Empty, string.Empty, ex.StackTrace, "Download dos fullfilments: " + ex.Message, "", "");
             }
         }
 
@@ -467,7 +467,7 @@ namespace WelroFen.ApplicationService
             OrderRepository orderRepo = new OrderRepository("");
             VelviTix.Core.ViewModels.Conector.PedidosConector pedidosConector = null;
             List<PendingDAV> pendingDav = null;
-            string linkMidia = string.Empty;
+            string identificacaoProcesso = string.Empty;
 
             try
             {
@@ -475,7 +475,7 @@ namespace WelroFen.ApplicationService
                 UtilApp.UtilApp ut = new UtilApp.UtilApp();
                 ut.ExecutaScriptSQL(diretorio, locationExe);
 
-                linkMidia = string.Format("Download: {0} - {1}", codigoLojaOMS, diretorio);
+                identificacaoProcesso = string.Format("Download: {0} - {1}", codigoLojaOMS, diretorio);
 
                 orderApp = new OrderApplicationService();
 
@@ -500,7 +500,7 @@ namespace WelroFen.ApplicationService
             }
             catch (Exception ex)
             {
-                new LogCustomException(1001, linkMidia, 0, envio, tipoEnvio, tipoServico, string.Empty, string.Empty, ex.StackTrace, "Download dos Pedidos Conector: " + ex.Message, "", "");
+                new LogCustomException(1001, identificacaoProcesso, 0, envio, tipoEnvio, tipoServico, string.Empty, string.Empty, ex.StackTrace, "Download dos Pedidos Conector: " + ex.Message, "", "");
             }
         }
         #endregion Metodo Public Download
@@ -510,7 +510,7 @@ namespace WelroFen.ApplicationService
         /// </summary>
         public void GeraVenda(string codigoLojaOMS, string terminal)
         {
-            string linkMidia = string.Format("Download: {0} - {1}", codigoLojaOMS, terminal);
+            string identificacaoProcesso = string.Format("Download: {0} - {1}", codigoLojaOMS, terminal);
 
             try
             {
@@ -519,7 +519,7 @@ namespace WelroFen.ApplicationService
             }
             catch (Exception ex)
             {
-                new LogCustomException(1002, linkMidia, 0, Envio.WS, TipoEnvio.POST, TipoServico.FINALIZAR_VENDA, string.Empty, string.Empty, ex.StackTrace, "Erro ao fazer Faturar pedidos OMS Loja: " + codigoLojaOMS + " Terminal: " + terminal + ex.Message, "", "");
+                new LogCustomException(1002, identificacaoProcesso, 0, Envio.WS, TipoEnvio.POST, TipoServico.FINALIZAR_VENDA, string.Empty, string.Empty, ex.StackTrace, "Erro ao fazer Faturar pedidos OMS Loja: " + codigoLojaOMS + " Terminal: " + terminal + ex.Message, "", "");
             }
         }
     }

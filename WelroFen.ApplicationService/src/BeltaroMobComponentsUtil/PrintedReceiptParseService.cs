@@ -84,11 +84,11 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
 
             List<string> linhas = new List<string>();
 
-            var emit = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/dest")
+            var dest = (from x in _xmlResponse.XPathSelectElements("CFeCanc/infCFe/dest")
                         select new
                         {
-                            cpfEmi = MaskUtil.CPF((string)x.XPathSelectElement("CPF")),
-                            cnpjEmi = (string)x.XPathSelectElement("CNPJ"),
+                            cpfDest = MaskUtil.CPF((string)x.XPathSelectElement("CPF")),
+                            cnpjDest = (string)x.XPathSelectElement("CNPJ"),
                             name = (string)x.XPathSelectElement("xNome")
                         }).FirstOrDefault();
 
@@ -138,12 +138,12 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             MaskUtil.SetLine(linhas, "--------------------------------", false);
             MaskUtil.SetLine(linhas, "DADOS DO CUPOM FISCAL ELETRONICO", false);
             MaskUtil.SetLine(linhas, "           CANCELADO            ", false);
-            if (emit != null)
+            if (dest != null)
             {
                 // Prefers the masked CPF, and falls back to the raw CNPJ, which is unmasked here,
                 // unlike in the SAT header.
-                MaskUtil.SetLine(linhas, "CPF/CNPJ DO CONSUMIDOR: " + (!string.IsNullOrEmpty(emit.cpfEmi) ? emit.cpfEmi : emit.cnpjEmi), false);
-                MaskUtil.SetLine(linhas, "Razao Social/Nome: " + emit.name, false);
+                MaskUtil.SetLine(linhas, "CPF/CNPJ DO CONSUMIDOR: " + (!string.IsNullOrEmpty(dest.cpfDest) ? dest.cpfDest : dest.cnpjDest), false);
+                MaskUtil.SetLine(linhas, "Razao Social/Nome: " + dest.name, false);
             }
             MaskUtil.SetLine(linhas, " ", false);
             // The total is formatted with the current thread culture, not the pt-BR _culture, so
@@ -431,11 +431,11 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         private string GetHeaderSat()
         {
             var header = new StringBuilder();
-            var emit = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/dest")
+            var dest = (from x in _xmlResponse.XPathSelectElements("CFe/infCFe/dest")
                         select new
                         {
-                            cpfEmi = MaskUtil.CPF((string)x.XPathSelectElement("CPF")),
-                            cnpjEmi = MaskUtil.CNPJ((string)x.XPathSelectElement("CNPJ")),
+                            cpfDest = MaskUtil.CPF((string)x.XPathSelectElement("CPF")),
+                            cnpjDest = MaskUtil.CNPJ((string)x.XPathSelectElement("CNPJ")),
                             name = (string)x.XPathSelectElement("xNome")
                         }).FirstOrDefault();
 
@@ -475,18 +475,18 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             MaskUtil.SetLine(header, "CUPOM FISCAL ELETRÔNICO - SAT");
             MaskUtil.SetLine(header, new String('-', colunas));
 
-            // emit comes from FirstOrDefault but is dereferenced here without a null check, so a
+            // dest comes from FirstOrDefault but is dereferenced here without a null check, so a
             // CFe with no dest element throws. The consumer block prints only if at least one of
             // CPF, CNPJ or name is non-empty.
-            if (!string.IsNullOrEmpty(emit.cpfEmi) || !string.IsNullOrEmpty(emit.name) || !string.IsNullOrEmpty(emit.cnpjEmi))
+            if (!string.IsNullOrEmpty(dest.cpfDest) || !string.IsNullOrEmpty(dest.name) || !string.IsNullOrEmpty(dest.cnpjDest))
             {
 
                 // CPF wins over CNPJ. A null CNPJ prints as an empty identification.
-                string identificacao = string.IsNullOrEmpty(emit.cpfEmi) ? emit.cnpjEmi ?? "" : emit.cpfEmi;
+                string identificacao = string.IsNullOrEmpty(dest.cpfDest) ? dest.cnpjDest ?? "" : dest.cpfDest;
 
 
                 MaskUtil.SetLine(header, "CPF/CNPJ DO CONSUMIDOR: " + identificacao);
-                MaskUtil.SetLine(header, "Razao Social/Nome: " + emit.name);
+                MaskUtil.SetLine(header, "Razao Social/Nome: " + dest.name);
                 MaskUtil.SetLine(header, new String('-', colunas));
             }
             return header.ToString();
