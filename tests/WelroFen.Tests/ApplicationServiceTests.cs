@@ -46,7 +46,7 @@ namespace WelroFen.Tests
 
         public static byte[] Bytes(string xml) => Encoding.UTF8.GetBytes(xml);
 
-        public static string Zip(string text)
+        public static string GZip(string text)
         {
             using (var output = new MemoryStream())
             {
@@ -160,7 +160,7 @@ namespace WelroFen.Tests
         [Fact]
         public void FormataParaCancelamento_Pos_UnzipsTheCompressedXml()
         {
-            var linhas = new PrinterService().FormataParaCancelamento(Receipts.Zip(Receipts.SatCancelamento), new List<string> { "a", "b" }, "POS");
+            var linhas = new PrinterService().FormataParaCancelamento(Receipts.GZip(Receipts.SatCancelamento), new List<string> { "a", "b" }, "POS");
 
             Assert.Equal(Receipts.ChaveSat, linhas[2].ConteudoImpressao);
         }
@@ -182,13 +182,13 @@ namespace WelroFen.Tests
         [Fact]
         public void DecodeFromZIP_Base64Gzip_ReturnsText()
         {
-            Assert.Equal("<CFe>ção</CFe>", PrinterService.DecodeFromZIP(Receipts.Zip("<CFe>ção</CFe>")));
+            Assert.Equal("<CFe>ção</CFe>", PrinterService.DecodeFromGZip(Receipts.GZip("<CFe>ção</CFe>")));
         }
 
         [Fact]
         public void DecodeFromZIP_NotBase64_Throws()
         {
-            Assert.Throws<FormatException>(() => PrinterService.DecodeFromZIP("não é base64"));
+            Assert.Throws<FormatException>(() => PrinterService.DecodeFromGZip("não é base64"));
         }
     }
 

@@ -310,7 +310,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
             // leaves xmlResult empty, so the parser receives zero bytes.
             if (ambiente == "POS")
             {
-                xmlResult = DecodeFromZIP(xml);
+                xmlResult = DecodeFromGZip(xml);
             }
 
             if (ambiente == "MV")
@@ -329,9 +329,8 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
         }
 
 
-        public static string DecodeFromZIP(string binario)
+        public static string DecodeFromGZip(string binario)
         {
-            string schema;
             // The input must be valid Base64 wrapping gzip data, or this throws. StreamReader
             // decodes the result as UTF-8 unless it finds a byte order mark.
             using (MemoryStream input = new MemoryStream(Convert.FromBase64String(binario)))
@@ -340,8 +339,7 @@ namespace WelroFen.ApplicationService.BeltaroMobComponentsUtil
                 {
                     using (StreamReader streamReader = new StreamReader(gzip))
                     {
-                        schema = streamReader.ReadToEnd();
-                        return schema;
+                        return streamReader.ReadToEnd();
                     }
                 }
             }
