@@ -82,15 +82,13 @@ namespace VelviTix.ApplicationService
 
                 foreach (var gListDav in groupListDav)
                 {
-                    // This holds the order key, not a branch code, and it becomes the current
-                    // order number.
-                    string codigoFilial = gListDav.Key.PEDIDO.ToString();
+                    string numeroPedido = gListDav.Key.PEDIDO.ToString();
 
-                    var listDavFilial = listDav.Where(x => x.PEDIDO.Equals(gListDav.Key.PEDIDO)).ToList();
-                    var totRow = listDavFilial.Count();
-                    numero = codigoFilial;
+                    var listDavPedido = listDav.Where(x => x.PEDIDO.Equals(gListDav.Key.PEDIDO)).ToList();
+                    var totRow = listDavPedido.Count();
+                    numero = numeroPedido;
                     count = 1;
-                    foreach (DAV dav in listDavFilial)
+                    foreach (DAV dav in listDavPedido)
                     {
 
                         // Reset for every row so that a row which matches no case is never

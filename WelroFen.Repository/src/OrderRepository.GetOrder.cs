@@ -26,13 +26,12 @@ namespace WelroFen.Repository
         /// </summary>
         public Order GetOrder(int pedido, string codFilial, string omsClientId, string omsChannelId, string orderId, int contador, int? sequencial)
         {
-            // Used below as the multiplier for the product dimensions (width, height, length), not
-            // as an address length.
-            int minCaracteresEndereco = 10;
+            // Multiplier for the product dimensions (width, height, length).
+            int fatorDimensao = 10;
             // Upper limit for scaled item dimensions. At int.MaxValue it keeps Convert.ToInt32
             // from overflowing, and it never sends an item to the fallback size of 20 unless the
             // scaled value would itself overflow.
-            int valorMinimoAceitavelDimensao = int.MaxValue;
+            int valorMaximoDimensao = int.MaxValue;
             Order order = new Order();
             string regiao = String.Empty;
             try
@@ -940,13 +939,13 @@ namespace WelroFen.Repository
                         itemOrder.BasePrice = (produto.PRECO_LIQUIDO != null ? (decimal)produto.PRECO_LIQUIDO : 0);
                         itemOrder.Price = itemOrder.BasePrice;
                     }
-                    // Each dimension is multiplied by minCaracteresEndereco (10), so a stored
+                    // Each dimension is multiplied by fatorDimensao (10), so a stored
                     // width of 2.5 becomes 25. A null or zero value, or a product above
-                    // valorMinimoAceitavelDimensao, falls back to 20. With the limit at
+                    // valorMaximoDimensao, falls back to 20. With the limit at
                     // int.MaxValue the fallback only happens for null or zero.
-                    itemOrder.Width = (prod.LARGURA != null ? prod.LARGURA != 0 ? prod.LARGURA * minCaracteresEndereco <= valorMinimoAceitavelDimensao ? Convert.ToInt32(prod.LARGURA * minCaracteresEndereco) : 20 : 20 : 20);//tamanho mínimo aceito Frete Pago
-                    itemOrder.Height = (prod.ALTURA != null ? prod.ALTURA != 0 ? prod.ALTURA * minCaracteresEndereco <= valorMinimoAceitavelDimensao ? Convert.ToInt32(prod.ALTURA * minCaracteresEndereco) : 20 : 20 : 20);//tamanho mínimo aceito Frete Pago
-                    itemOrder.Length = (prod.COMPRIMENTO != null ? prod.COMPRIMENTO != 0 ? prod.COMPRIMENTO * minCaracteresEndereco <= valorMinimoAceitavelDimensao ? Convert.ToInt32(prod.COMPRIMENTO * minCaracteresEndereco) : 20 : 20 : 20);//tamanho mínimo aceito Frete Pago
+                    itemOrder.Width = (prod.LARGURA != null ? prod.LARGURA != 0 ? prod.LARGURA * fatorDimensao <= valorMaximoDimensao ? Convert.ToInt32(prod.LARGURA * fatorDimensao) : 20 : 20 : 20);//tamanho mínimo aceito Frete Pago
+                    itemOrder.Height = (prod.ALTURA != null ? prod.ALTURA != 0 ? prod.ALTURA * fatorDimensao <= valorMaximoDimensao ? Convert.ToInt32(prod.ALTURA * fatorDimensao) : 20 : 20 : 20);//tamanho mínimo aceito Frete Pago
+                    itemOrder.Length = (prod.COMPRIMENTO != null ? prod.COMPRIMENTO != 0 ? prod.COMPRIMENTO * fatorDimensao <= valorMaximoDimensao ? Convert.ToInt32(prod.COMPRIMENTO * fatorDimensao) : 20 : 20 : 20);//tamanho mínimo aceito Frete Pago
                     itemOrder.ExtensionAttributes.ProductId = produto.PRODUTO != null ? produto.PRODUTO.Trim() : "";
                     itemOrder.ExtensionAttributes.ProductColorId = produto.COR_PRODUTO != null ? produto.COR_PRODUTO.Trim() : "";
                     // The salesman must exist here. Unlike the order-level attributes, there is no
