@@ -198,11 +198,9 @@ namespace WelroFen.Repository
                 }
                 else
                 {
-                    // On a repeat, the stored order number is copied.
-                    // The stored pre-sale sequence is always copied.
-                    pedido.PEDIDO = pedidoExistente.PEDIDO;
-
-                    pedido.SEQUENCIAL_PRE_VENDA = pedidoExistente.SEQUENCIAL_PRE_VENDA;
+                    // On a repeat, the stored order is used, so its number and pre-sale sequence
+                    // are reported and it is the one closed below.
+                    pedido = pedidoExistente;
                 }
 
                 // Runs after the order number is known, because the delivery address update is

@@ -247,8 +247,9 @@ namespace WelroFen.Repository
                 }
                 else
                 {
-                    lojaPedido.PEDIDO = lojaPedidoCount.PEDIDO;
-                    lojaPedido.SEQUENCIAL_PRE_VENDA = lojaPedidoCount.SEQUENCIAL_PRE_VENDA;
+                    // A repeated fulfillment goes on with the stored order, so its number and
+                    // pre-sale number are reported and it is the one closed below.
+                    lojaPedido = lojaPedidoCount;
                 }
 
                 response.Id = fulfillment.Id;
@@ -271,8 +272,7 @@ namespace WelroFen.Repository
                 // is used for both dates.
                 lojaPedidoRepository.NotifyingFailure(3, fulfillment.LocationId, lojaPedido.ID_PEDIDO_ORIGEM, lojaPedido.ID_ENTREGA_ORIGEM, 0, "", dataAtual, dataAtual, lojaPedido.CHANNEL_ID);
 
-                // Closing data entry is the last change saved. For an order that already existed,
-                // lojaPedido is not attached to this context, so this save does not write it.
+                // Closing data entry is the last change saved.
                 lojaPedido.DIGITACAO_ENCERRADA = true;
                 dataContext.SaveChanges();
 
