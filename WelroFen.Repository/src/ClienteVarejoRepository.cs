@@ -352,7 +352,6 @@ namespace WelroFen.Repository
             Utils.Util _util = null;
             DataAccess.CLIENTES_VAREJO clienteVarejo = null;
             DataAccess.CLIENTES_VAREJO clienteVarejo2 = null;
-            DataAccess.LOJAS_VAREJO filial = null;
 
             int valueChk = 0;
 
@@ -361,7 +360,6 @@ namespace WelroFen.Repository
                 _util = new Utils.Util();
                 clienteVarejo = new DataAccess.CLIENTES_VAREJO();
                 clienteVarejo2 = new DataAccess.CLIENTES_VAREJO();
-                filial = new DataAccess.LOJAS_VAREJO();
 
 
                 using (var context = new WelroFenDBEntities())

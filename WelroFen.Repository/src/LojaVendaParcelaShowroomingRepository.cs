@@ -22,7 +22,6 @@ namespace WelroFen.Repository
                 // DATA_HORA_PGTO.
                 var dateDb = util.getDateDb();
                 list = new List<LOJA_VENDA_PARCELA_SHOWROOMING>();
-                loja_venda_parcelas = new LOJA_VENDA_PARCELA_SHOWROOMING();
                 filial = util.GetCodigoNomeFilial();
 
                 foreach (var payment in fulfillment.Order.Payments)
@@ -57,7 +56,7 @@ namespace WelroFen.Repository
             catch (Exception ex)
             {
                 // Failures are logged, not rethrown. If getDateDb throws, the method returns null;
-                // after line 25 it returns the list as it stood when the error happened.
+                // once the list is created it returns the list as it stood when the error happened.
                 new LogCustomException(1039, "CreateLojaPedidoPgto", 0, Envio.Download, TipoEnvio.DADOS, TipoServico.BANCO, fulfillment.ToString(), String.Empty, ex.StackTrace, ex.Message, "", "");
             }
 

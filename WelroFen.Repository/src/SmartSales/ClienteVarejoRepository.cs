@@ -301,14 +301,12 @@ namespace WelroFen.Repository.SmartSales
             Util util = null;
             CLIENTES_VAREJO cliente = null;
             CLIENTES_VAREJO clienteByCpf = null;
-            LOJAS_VAREJO lojaVarejo = null;
             int sequenciaCliente = 0;
             try
             {
                 util = new Util();
                 cliente = new CLIENTES_VAREJO();
                 clienteByCpf = new CLIENTES_VAREJO();
-                lojaVarejo = new LOJAS_VAREJO();
 
                 using (var db = new WelroFenDBEntities())
                 {
