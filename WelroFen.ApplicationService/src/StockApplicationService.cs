@@ -83,6 +83,9 @@ namespace WelroFen.ApplicationService
             string strSeparadorCor  = util.DbGetFxParametroLojaValue("OMS_SHW_SEPARADOR_SKU_COR", util.GetCodigoNomeFilial().COD_FILIAL.Trim(), "");
             string strComposicaoSku = util.DbGetFxParametroLojaValue("OMS_SKU_COMPOSICAO", util.GetCodigoNomeFilial().COD_FILIAL.Trim(), "1");
             bool codigoBarraPadrao  = util.DbGetFxParametroLojaValue("OMS_CODIGO_BARRA_PADRAO", util.GetCodigoNomeFilial().COD_FILIAL.Trim(), "").ToUpper().Trim() == ".T.";
+            // Barcode rows are needed only for barcode-based SKUs or compositions "2" and "4",
+            // which read the GRADE column; a row with none is left pending.
+            bool usaCodigoBarra     = (!string.IsNullOrEmpty(strStringBusca) && strStringBusca.ToUpper().Trim() == ".F.") || (strComposicaoSku.Equals("2") || strComposicaoSku.Equals("4"));
 
             try
             {
@@ -97,9 +100,7 @@ namespace WelroFen.ApplicationService
                     estoque = Convert.ToInt32(drEstoque["ESTOQUE"]);
 
 
-                    // Barcode rows are needed only for barcode-based SKUs or compositions "2" and
-                    // "4", which read the GRADE column.
-                    if ((!string.IsNullOrEmpty(strStringBusca) && strStringBusca.ToUpper().Trim() == ".F.") || (strComposicaoSku.Equals("2") || strComposicaoSku.Equals("4")))
+                    if (usaCodigoBarra)
                     {
                         if (codigoBarraPadrao)
                         {
@@ -116,7 +117,7 @@ namespace WelroFen.ApplicationService
                     // may still hold the previous item's rows.
                     DataRow drCodBar = dtCodBar.Rows.Count > 0 ? dtCodBar.Rows[0] : null;
 
-                    if (drCodBar == null && ((!string.IsNullOrEmpty(strStringBusca) && strStringBusca.ToUpper().Trim() == ".F.") || (strComposicaoSku.Equals("2") || strComposicaoSku.Equals("4"))))
+                    if (drCodBar == null && usaCodigoBarra)
                     {
                         continue;
                     }
