@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 using VelviTix.ApplicationService;
 using VelviTix.Core.ViewModels.DAV;
 using Xunit;
@@ -21,6 +22,20 @@ namespace WelroFen.Tests
 
             Assert.Equal(70m, repositorio.GetPriceProdutoWithDescont(itens, "P1"));
             Assert.Equal(30m, repositorio.GetDescontProduto(itens, "P1"));
+        }
+
+        [Fact]
+        public void OrderList_PaymentAmountsWithCentsAndFractionalCoordinatesDeserialise()
+        {
+            // GetOrdertList reads the API's answer like this; an int member threw on 10.5.
+            string json = @"{ ""Data"": [ { ""OrderId"": ""O1"",
+                ""BillingAddress"": { ""Latitude"": -23.5505, ""Longitude"": -46.6333 },
+                ""Payments"": [ { ""Balance"": { ""Due"": { ""Amount"": 10.5 } } } ] } ] }";
+
+            var order = JsonConvert.DeserializeObject<VelviTix.Core.ViewModels.Order.FulFillmentList>(json).Data[0];
+
+            Assert.Equal((-23.5505, -46.6333, 10.5m), (order.BillingAddress.Latitude, order.BillingAddress.Longitude, order.Payments[0].Balance.Due.Amount));
+            Assert.Equal(10.5m, JsonConvert.DeserializeObject<VelviTix.Core.ViewModels.OMS.OmsPedidoPgto>(@"{ ""amount"": 10.5 }").amount);
         }
 
         [Fact]

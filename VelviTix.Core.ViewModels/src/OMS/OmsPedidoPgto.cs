@@ -2,16 +2,12 @@ using System;
 
 namespace VelviTix.Core.ViewModels.OMS
 {
-    /// <summary>
-    /// amount is private, so Newtonsoft neither reads nor writes it by default and the value is
-    /// never carried.
-    /// </summary>
     public class OmsPedidoPgto
     {
         public string MyProperty { get; set; }
         public int paymentNumber { get; set; }
         public string type { get; set; }
-        private decimal amount { get; set; }
+        public decimal amount { get; set; }
         public DateTime transactionDate { get; set; }
         public string administratorCode { get; set; }
         public string transactionNumber { get; set; }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 namespace VelviTix.Core.ViewModels.Order
 {
     /// <summary>
-    /// Latitude and Longitude are int, so fractional coordinates cannot be kept; 0 is
-    /// indistinguishable from "not sent".
+    /// Latitude and Longitude are not nullable, so 0 is indistinguishable from "not sent".
     /// </summary>
     public class Address
     {
@@ -17,8 +16,8 @@ namespace VelviTix.Core.ViewModels.Order
         public string ContactPhone { get; set; }
         public string Country { get; set; }
         public bool Default { get; set; }
-        public int Latitude { get; set; }
-        public int Longitude { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
         public string Neighbourhood { get; set; }
         public string Notes { get; set; }
         public string Number { get; set; }

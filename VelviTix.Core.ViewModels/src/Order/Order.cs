@@ -99,13 +99,9 @@ namespace VelviTix.Core.ViewModels.Order
         public Paid Paid { get; set; }
     }
 
-    /// <summary>
-    /// Due.Amount is int while Paid.Amount is decimal, so a due value with cents cannot be held
-    /// exactly.
-    /// </summary>
     public class Due
     {
-        public int Amount { get; set; }
+        public decimal Amount { get; set; }
         public string ApplicationId { get; set; }
     }
 
