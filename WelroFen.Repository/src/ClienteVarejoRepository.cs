@@ -232,13 +232,13 @@ namespace WelroFen.Repository
                 metodo = "DadosFixos";
                 // The default salesperson comes from the branch's VENDEDOR_PADRAO parameter; an
                 // empty or blank value leaves VENDEDOR null.
-                if (string.IsNullOrEmpty(_util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filialSelected.COD_FILIAL, "").Trim()))
+                if (string.IsNullOrEmpty(_util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filialSelected.COD_FILIAL, "")?.Trim()))
                 {
                     clienteVarejo.VENDEDOR = null;
                 }
                 else
                 {
-                    string vendedor = _util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filialSelected.COD_FILIAL, "").Trim();
+                    string vendedor = _util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filialSelected.COD_FILIAL, "")?.Trim();
                     clienteVarejo.VENDEDOR = vendedor;
                 }
 

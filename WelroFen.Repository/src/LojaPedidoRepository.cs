@@ -30,7 +30,7 @@ namespace WelroFen.Repository
                 CODIGO_FILIAL_RETIRADA = filial.COD_FILIAL.Trim(),
                 DATA = agora,
                 TIPO_PEDIDO = 1,
-                VENDEDOR = util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filial.COD_FILIAL, "").Trim(),
+                VENDEDOR = util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filial.COD_FILIAL, "")?.Trim(),
                 CODIGO_CLIENTE = cliente.CODIGO_CLIENTE,
                 QTDE_TOTAL = fulfillment.ItemsT.Sum(x => x.Quantity),
                 VALOR_TOTAL = valorTotal,

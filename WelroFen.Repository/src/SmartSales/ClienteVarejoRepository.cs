@@ -204,7 +204,7 @@ namespace WelroFen.Repository.SmartSales
 
             #region Dados Fixos
                 tela = "DadosFixos";
-                var vendedorPadrao = util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filialEntity.COD_FILIAL, "").Trim();
+                var vendedorPadrao = util.DbGetFxParametroLojaValue("VENDEDOR_PADRAO", filialEntity.COD_FILIAL, "")?.Trim();
                 if (string.IsNullOrEmpty(vendedorPadrao))
                 {
                     clienteVarejo.VENDEDOR = null;

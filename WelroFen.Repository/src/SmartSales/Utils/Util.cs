@@ -438,8 +438,8 @@ namespace WelroFen.Repository.SmartSales.Utils
                     // The parameter lookup runs twice, once for the empty test and once for the
                     // value. Both calls pass no default, so an empty or missing VENDEDOR_PADRAO
                     // makes the stored salesperson null, not an empty string.
-                    vendedorCorrespondente = string.IsNullOrEmpty(DbGetFxParametroLojaValue("VENDEDOR_PADRAO", codigoFilial).Trim()) ? 
-                        null : DbGetFxParametroLojaValue("VENDEDOR_PADRAO", codigoFilial).Trim();
+                    vendedorCorrespondente = string.IsNullOrEmpty(DbGetFxParametroLojaValue("VENDEDOR_PADRAO", codigoFilial)?.Trim()) ? 
+                        null : DbGetFxParametroLojaValue("VENDEDOR_PADRAO", codigoFilial)?.Trim();
                 }
 
             }
