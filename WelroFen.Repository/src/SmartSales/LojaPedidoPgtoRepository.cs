@@ -37,8 +37,8 @@ namespace WelroFen.Repository.SmartSales
                     // A payment whose type reads PIX, ignoring case and surrounding spaces, is
                     // stored with type "+"; every other type is stored as "A".
                     lojaPedidoPgto.TIPO_PGTO = payment.Details.Type.Trim().ToUpper() == "PIX" ? "+" : "A";
-                    // Each payment line carries the whole order total rather than its own amount,
-                    // so two payments of 50 on an order of 100 each record 100.
+                    // The line carries the whole order total rather than a payment's amount: the
+                    // list holds the one instance above, so one line is stored for the order.
                     lojaPedidoPgto.VALOR = GetTotalOrder(order);
                     lojaPedidoPgto.VENCIMENTO = order.PlacedAt;
                     lojaPedidoPgto.NUMERO_TITULO = GetNumeroTitulo(payment.PaymentId);
