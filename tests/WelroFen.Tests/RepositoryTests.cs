@@ -7,6 +7,9 @@ using WelroFen.Repository;
 using WelroFen.Repository.Utils;
 using Xunit;
 
+// Mono's runtime now and then crashed loading classes while test classes ran side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WelroFen.Tests
 {
     public class RepositoryTests
